@@ -42,6 +42,11 @@ namespace garmeLin
             shutdowning//таймер запустился
         }
 
+        public static class States//состояния для onStateChange
+        {
+            public const int BattQue2min = 2;//низкий уровень батареи
+        }
+
         public static void Init()
         {
             shutdown_aftertime = (sqliteHelper.getConfig("shutdown_aftertime") != "0");//выключение по времени

@@ -457,7 +457,7 @@ namespace garmeLin
                 string msg;
                 ServiceAdapter.Init();
                 Thread.Sleep(500);
-                ServiceAdapter.Send(ServiceAdapter.Commands.InitReq);
+                ServiceAdapter.Send(ServiceAdapter.Commands.Init);
                 while(true)
                 {
                     if(!ServiceAdapter.isConnected)
@@ -491,12 +491,12 @@ namespace garmeLin
                                     }
                                     if(msg.Length > 3)
                                         parserMSG("RAWMODE:" + msg[3]);
-                                    ServiceAdapter.Send(ServiceAdapter.Commands.ReqReq);
+                                    ServiceAdapter.Send(ServiceAdapter.Commands.Req);
                                 }
                                 else
                                 {
                                     Thread.Sleep(1000);
-                                    ServiceAdapter.Send(ServiceAdapter.Commands.ReqReq);
+                                    ServiceAdapter.Send(ServiceAdapter.Commands.Req);
                                 }
                                 writeEvents = (msg.Length<=2 || msg[2] == '0');
                                 break;
@@ -505,11 +505,11 @@ namespace garmeLin
                                     foreach(string s in msg.Split('\n'))
                                         if (s.Length > 0)
                                            parserMSG(s);
-                                ServiceAdapter.Send(ServiceAdapter.Commands.ReqReq);
+                                ServiceAdapter.Send(ServiceAdapter.Commands.Req);
                                 break;
                             case ServiceAdapter.Commands.CmdAns:
                                 onCmdAnswer(msg);
-                                ServiceAdapter.Send(ServiceAdapter.Commands.ReqReq);
+                                ServiceAdapter.Send(ServiceAdapter.Commands.Req);
                                 break;
                             case ServiceAdapter.Commands.Stop:
                                 Invoke(new MethodInvoker(delegate()

@@ -15,6 +15,7 @@ namespace Ups_Service
         public static void Init()
         {
             Thread t = new Thread(MainThread);
+            t.IsBackground = true;
 
             t.Start();
 
@@ -61,8 +62,8 @@ namespace Ups_Service
                         stateChanging();
 
                         Thread.Sleep(100);
-                        Thread.Sleep(100);
                     }
+                    Thread.Sleep(100);
                 }
             }
             catch (Exception ex) { Log.logError("Error in emulator:" + ex.Message); }
@@ -220,6 +221,7 @@ namespace Ups_Service
 
                 default:
                     Log.logError("Unknown command:" + msg);
+                    SendAnswer("(NAK\r");
                     break;
             }
         }

@@ -480,6 +480,7 @@ namespace Ups_Service {
                                    if (!messagesReloaded) {
                                        Messages.replaceWarningsFromFile(System.AppDomain.CurrentDomain.BaseDirectory + "warning3.txt");
                                        Messages.replaceFaultsFromFile(System.AppDomain.CurrentDomain.BaseDirectory + "fault3.txt");
+                                       messagesReloaded = true;
                                    }
                                    UpsInputPhase = 3;
                                    if (m[3][2] == '3') {
@@ -696,6 +697,18 @@ namespace Ups_Service {
            return true;
        }
 
+       public static void addMessageToSend(string msg) {
+           ServiceAdapter.addMessage(msg);
+       }
+
+       public static void addCommandAnswer(string answer) {
+           ServiceAdapter.lastCmdAnswer += answer;
+       }
+
+       public static string getHelloMessage() {
+           return String.Format("{0}{1}{2}{3}", (ServiceAdapter.connectionState ? '1' : '0'), (ServiceAdapter.usbState ? '1' : '0'), (useDatabase ? '1' : '0'), MODE);
+       }
+
        private static void ReadFromApplicationThread() {
            ServiceAdapter.Commands cmd = ServiceAdapter.Commands.None;
            string cmdText = "";
@@ -708,8 +721,8 @@ namespace Ups_Service {
                        if (ServiceAdapter.Read(out cmd, out cmdText)) {
                            switch (cmd) {
                                case ServiceAdapter.Commands.Init:
-                                   cmdText = String.Format("{0}{1}{2}{3}", (ServiceAdapter.connectionState ? '1' : '0'), (ServiceAdapter.usbState ? '1' : '0'), (useDatabase ? '1' : '0'), MODE);
-                                   ServiceAdapter.Send(ServiceAdapter.Commands.RepInit, cmdText);
+                                   cmdText = getHelloMessage();
+                                   ServiceAdapter.Send(ServiceAdapter.Commands.InitAns, cmdText);
                                    ServiceAdapter.ResetMessages();
                                    break;
                                case ServiceAdapter.Commands.Req:
@@ -734,13 +747,13 @@ namespace Ups_Service {
                                    _cmdState=CmdState.Running;
                                    try {
                                        if (doCommand(cmdText)) {
-                                           ServiceAdapter.Send(ServiceAdapter.Commands.RepCmd,  ServiceAdapter.lastCmdAnswer);
+                                           ServiceAdapter.Send(ServiceAdapter.Commands.CmdAns,  ServiceAdapter.lastCmdAnswer);
                                            if (Log.LogLevel > 0) {
                                                Log.logError("Команда выполнена, отправлен ответ: "+ ServiceAdapter.lastCmdAnswer);
                                            }
                                        }
                                        else {
-                                           ServiceAdapter.Send(ServiceAdapter.Commands.RepCmd, null);
+                                           ServiceAdapter.Send(ServiceAdapter.Commands.CmdAns, null);
                                            Log.logError("Команда не выполнена");
                                        }
                                    }

@@ -5,20 +5,18 @@
  */
 using System;
 using System.IO;
+using System.Windows.Forms;
 
-namespace Ups_Service
+namespace garmeLin
 {
-    class errorHelper
+    class Log
     {
 	 public static void logError(string msg)
         {
-	    StreamWriter m_file;
-            // The constructor runs outside the try, so a failure to open the file reaches the
-            // caller, while write failures are silently ignored.
-            m_file = new StreamWriter("error.log", true);
-
+	    StreamWriter m_file = null;
             try
             {
+                m_file = new StreamWriter("error.log", true);
                 m_file.WriteLine((((DateTime.Now.TimeOfDay.ToString()) + (" - " + msg))));
             }
             catch
@@ -26,18 +24,29 @@ namespace Ups_Service
             }
             finally
             {
-                m_file.Close();
+                if (m_file != null) m_file.Close();
             }
+        }
+
+        public static void logError(string msg, bool showMessage)
+        {
+            logError(msg);
+            if (showMessage)
+                MessageBox.Show(msg, "Ошибка", MessageBoxButtons.OK, MessageBoxIcon.Error);
+        }
+
+        public static void debugError(Exception ex, string msg)
+        {
+            debugInfo(msg + "\n" + ex.GetType().ToString() + "\n" + ex.Message + "\n" + ex.StackTrace);
         }
 
         public static void debugInfo(string msg)
         {
-	    StreamWriter m_file;
+	    StreamWriter m_file = null;
             // This is an absolute path, unlike the relative error log.
-            m_file = new StreamWriter(@"C:\trace.log", true);
-
             try
             {
+                m_file = new StreamWriter(@"C:\trace.log", true);
                 m_file.WriteLine((((DateTime.Now.TimeOfDay.ToString()) + (" - " + msg))));
             }
             catch
@@ -45,7 +54,7 @@ namespace Ups_Service
             }
             finally
             {
-                m_file.Close();
+                if (m_file != null) m_file.Close();
             }
         }
     }
