@@ -14,7 +14,6 @@ using Xunit;
 static class Svc
 {
     const BindingFlags All = BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
-    static Svc() { new Service1(); }// она дописывает разделитель к каталогу приложения, который Mono дает без него
     static Type T(string type) { return typeof(Service1).Assembly.GetType("Ups_Service." + type); }
     public static object Call(string type, string method, params object[] args) { return T(type).GetMethod(method, All).Invoke(null, args); }
     public static object Get(string type, string field) { return T(type).GetField(field, All).GetValue(null); }
@@ -39,7 +38,7 @@ static class Svc
 
     public static List<string> Db(string sql, long id = 0)// первый столбец результата, каталог тестов
     {
-        using (var conn = new SQLiteConnection("Data Source=" + AppDomain.CurrentDomain.BaseDirectory + "data.db"))
+        using (var conn = new SQLiteConnection("Data Source=" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data.db")))
         using (var cmd = new SQLiteCommand(sql, conn))
         {
             conn.Open();
@@ -161,7 +160,7 @@ public class ServiceTestsRules
     [Fact]
     public void MessageTextsReplacedFromFilesOfOnePhaseUps()
     {
-        string dir = AppDomain.CurrentDomain.BaseDirectory;
+        string dir = AppDomain.CurrentDomain.BaseDirectory + "/";
         File.WriteAllText(dir + "warning1.txt", "<0> <\"WARNING:Батарея отсутствует\">\r\n", Encoding.GetEncoding(1251));
         File.WriteAllText(dir + "fault1.txt", "<45> <\"ALARM:Сбой зарядки\">\r\n", Encoding.GetEncoding(1251));
         try

@@ -13,7 +13,7 @@ namespace Ups_Service
         {
             try
             {
-                string logFile = AppDomain.CurrentDomain.BaseDirectory + "ups_service.log";
+                string logFile = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ups_service.log");
 
                 lock (locker1)
                 {

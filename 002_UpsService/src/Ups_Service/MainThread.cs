@@ -463,8 +463,8 @@ namespace Ups_Service {
                            m = message.Split(new char[] { ' ' });
                            if (m[3][0] == '1') {
                                if (!messagesReloaded) {
-                                   Messages.replaceWarningsFromFile(System.AppDomain.CurrentDomain.BaseDirectory + "warning1.txt");
-                                   Messages.replaceFaultsFromFile(System.AppDomain.CurrentDomain.BaseDirectory + "fault1.txt");
+                                   Messages.replaceWarningsFromFile(System.IO.Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "warning1.txt"));
+                                   Messages.replaceFaultsFromFile(System.IO.Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "fault1.txt"));
                                    messagesReloaded = true;
                                }
                                UpsInputPhase = 1;
@@ -478,8 +478,8 @@ namespace Ups_Service {
                            else {
                                if (m[3][0] == '3') {
                                    if (!messagesReloaded) {
-                                       Messages.replaceWarningsFromFile(System.AppDomain.CurrentDomain.BaseDirectory + "warning3.txt");
-                                       Messages.replaceFaultsFromFile(System.AppDomain.CurrentDomain.BaseDirectory + "fault3.txt");
+                                       Messages.replaceWarningsFromFile(System.IO.Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "warning3.txt"));
+                                       Messages.replaceFaultsFromFile(System.IO.Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "fault3.txt"));
                                        messagesReloaded = true;
                                    }
                                    UpsInputPhase = 3;

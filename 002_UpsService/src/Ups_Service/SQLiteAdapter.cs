@@ -12,7 +12,7 @@ namespace Ups_Service
 
         public static void Init()
         {
-            dbFilename = AppDomain.CurrentDomain.BaseDirectory + "data.db";
+            dbFilename = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data.db");
             connString = "Data Source=" + dbFilename + ";Pooling=False;Read Only=False;";
             isInit = true;
         }
