@@ -102,7 +102,7 @@ public class frmMainTests : IClassFixture<RunningService>
         receive.Start();
         try
         {
-            for (int i = 0; i < 150 && !(Global.paramUpdated == 2 && main.Text("label4") == "60" && main.Text("labelOutputVoltage3Ph") == "220,0 В" && main.Visible("groupOutput3Ph_1")); i++)
+            for (int i = 0; i < 150 && !(Global.paramUpdated == 2 && main.Text("label4") == "60" && main.Text("labelOutputVoltage3Ph") == "220,0 В" && main.Visible("groupOutput3Ph_1") && !main.Visible("groupOutput3Ph_3")); i++)
                 Thread.Sleep(200);
         }
         finally { receive.Abort(); }
