@@ -15,7 +15,8 @@ public class ByNameOrderer : ITestCollectionOrderer, ITestCaseOrderer
 {
     public IEnumerable<ITestCollection> OrderTestCollections(IEnumerable<ITestCollection> collections)
     {
-        return collections.OrderBy(c => c.DisplayName, StringComparer.Ordinal);
+        // первой - коллекция с работающей службой: ее запускают в процессе один раз и до тестов, меняющих ее статическое состояние
+        return collections.OrderBy(c => c.DisplayName != "UPS service running").ThenBy(c => c.DisplayName, StringComparer.Ordinal);
     }
 
     public IEnumerable<T> OrderTestCases<T>(IEnumerable<T> cases) where T : ITestCase

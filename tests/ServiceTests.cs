@@ -78,7 +78,8 @@ public class RunningService : IDisposable
     }
 }
 
-public class ServiceTests : IClassFixture<RunningService>
+[Collection("UPS service running")]
+public class ServiceTests
 {
     readonly RunningService service;
     public ServiceTests(RunningService service) { this.service = service; }

@@ -18,11 +18,15 @@ public class MainForm : IDisposable
     public MainForm()
     {
         Global._appPath = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/', '\\');
+        // libgdiplus под Xvfb изредка не может создать буфер отрисовки (X11 BadValue); без обработчика
+        // ошибка отрисовки роняет процесс тестов, а проверяются значения, а не пиксели
+        Application.ThreadException += delegate { };
         var shown = new ManualResetEvent(false);
         ui = new Thread(() =>
         {
             Form = new frmMain();
-            ((Thread)Get("_receiveThread")).Abort();// обмен со службой тест запускает сам, когда она работает
+            var receive = (Thread)Get("_receiveThread");// обмен со службой тест запускает сам, когда она работает
+            Stop(receive);
             Form.Shown += delegate { shown.Set(); };
             Application.Run(Form);
         });
@@ -30,6 +34,9 @@ public class MainForm : IDisposable
         ui.Start();
         Assert.True(shown.WaitOne(30000));
     }
+
+    // Abort только что запущенного потока роняет Mono; прерывание, пойманное внутри parserMSG, повторяется
+    public static void Stop(Thread receive) { while (!receive.Join(500)) receive.Interrupt(); }
 
     public object Get(string field) { return typeof(frmMain).GetField(field, All).GetValue(Form); }
     public void Set(string field, object value) { typeof(frmMain).GetField(field, All).SetValue(Form, value); }
@@ -51,12 +58,13 @@ public class MainForm : IDisposable
         Run(() =>
         {
             var timer = new System.Windows.Forms.Timer { Interval = 200 };
-            timer.Tick += delegate
+            var answered = new System.Collections.Generic.List<Form>();
+            timer.Tick += delegate// самое новое модальное окно; окно, оставшееся от других тестов, не мешает
             {
-                Form modal = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f != Form && f.Modal);
+                Form modal = Application.OpenForms.Cast<Form>().LastOrDefault(f => f != Form && f.Modal && !answered.Contains(f));
                 if (modal == null) return;
-                timer.Stop();
-                answer(modal);
+                answered.Add(modal);
+                try { answer(modal); } catch { }
             };
             timer.Start();
             try { Click(handler); }
@@ -84,11 +92,15 @@ public class MainForm : IDisposable
     }
 }
 
-[CollectionDefinition("frmMain")]
+[CollectionDefinition("Agent main window")]
 public class MainFormCollection : ICollectionFixture<MainForm> { }
 
-[Collection("frmMain")]
-public class frmMainTests : IClassFixture<RunningService>
+// служба запускается в процессе один раз: повторный запуск после Thread.Abort ненадежен
+[CollectionDefinition("UPS service running")]
+public class RunningServiceCollection : ICollectionFixture<RunningService> { }
+
+[Collection("UPS service running")]
+public class frmMainTests : IClassFixture<MainForm>
 {
     readonly MainForm main;
     public frmMainTests(MainForm main, RunningService service) { this.main = main; }
@@ -105,7 +117,7 @@ public class frmMainTests : IClassFixture<RunningService>
             for (int i = 0; i < 150 && !(Global.paramUpdated == 2 && main.Text("label4") == "60" && main.Text("labelOutputVoltage3Ph") == "220,0 В" && main.Visible("groupOutput3Ph_1") && !main.Visible("groupOutput3Ph_3")); i++)
                 Thread.Sleep(200);
         }
-        finally { receive.Abort(); }
+        finally { MainForm.Stop(receive); }
         Assert.Equal("Режим: дежурный", main.Text("labelWorkMode"));
         Assert.Equal(new object[] { "1000LG 3/1", 3, 1, 2u }, new object[] { Global._model, Global.input_phase, Global.output_phase, Global.paramUpdated });
         Assert.Equal(new[] { true, true, false, false }, new[] { "groupBoxMonitor3Ph", "groupOutput3Ph_1", "groupOutput3Ph_3", "groupBoxMonitor" }.Select(main.Visible));
@@ -116,7 +128,7 @@ public class frmMainTests : IClassFixture<RunningService>
     }
 }
 
-[Collection("frmMain")]
+[Collection("Agent main window")]
 public class frmMainTestsRules
 {
     readonly MainForm main;
