@@ -11,6 +11,24 @@ using Xunit.Sdk;
 [assembly: TestCollectionOrderer("ByNameOrderer", "Tests")]
 [assembly: TestCaseOrderer("ByNameOrderer", "Tests")]
 
+// агент и общая память службы в процессе тестов, как после запуска обеих программ (память службы и база - один раз)
+static class Agent
+{
+    static bool ready;
+
+    public static void Open()
+    {
+        if (!ready)
+        {
+            Ups_Service.ServiceAdapter.Init();// общая память службы, агент ее открывает
+            garmeLin.Global._appPath = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/', '\\');
+            garmeLin.sqliteHelper.Connect();
+            ready = true;
+        }
+        garmeLin.ServiceAdapter.Init();// каждый раз: frmMain.onStop (тест -stop) ее закрывает
+    }
+}
+
 public class ByNameOrderer : ITestCollectionOrderer, ITestCaseOrderer
 {
     public IEnumerable<ITestCollection> OrderTestCollections(IEnumerable<ITestCollection> collections)

@@ -5,18 +5,9 @@ using Xunit;
 
 public class BatteryTestManagerTests
 {
-    static bool ready;
-
     public BatteryTestManagerTests()
     {
-        if (!ready)
-        {
-            Ups_Service.ServiceAdapter.Init();// общая память службы, агент ее открывает
-            garmeLin.ServiceAdapter.Init();
-            Global._appPath = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/', '\\');
-            sqliteHelper.Connect();
-            ready = true;
-        }
+        Agent.Open();
         BatteryTestManager.Init();
         BatteryTestManager.Stop();// проверки вызывает сам тест
         sqliteHelper.removeAllFromSheduleTable();

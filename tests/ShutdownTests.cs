@@ -15,7 +15,6 @@ using Xunit;
 public class ShutdownTests : IDisposable
 {
     const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Static;
-    static bool ready;
     readonly long startId;
     readonly RemoteShutdowner savedMain = RemoteShutdowner.main;
     readonly List<int> warnings = new List<int>();
@@ -23,14 +22,7 @@ public class ShutdownTests : IDisposable
 
     public ShutdownTests()
     {
-        if (!ready)
-        {
-            Ups_Service.ServiceAdapter.Init();// общая память службы, агент ее открывает
-            Global._appPath = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/', '\\');
-            sqliteHelper.Connect();
-            ready = true;
-        }
-        garmeLin.ServiceAdapter.Init();// frmMain.onStop ее закрывает
+        Agent.Open();
         Ups_Service.ServiceAdapter.Reset();
         startId = long.Parse(Svc.Db("SELECT ifnull(max(id), 0) FROM messages")[0]);
         ShutdownManager.shutdown_aftertime = ShutdownManager.shutdown_lowlevel = ShutdownManager.shutdown_ups = true;

@@ -9,21 +9,13 @@ using Xunit;
 
 public class frmUPSConfigTests : IDisposable
 {
-    static bool ready;
     static readonly string[] keys = { "shutdown_time", "shutdown_type", "remote_port", "allow_alarm" };
     string[] saved;
 
     public frmUPSConfigTests()
     {
-        if (!ready)
-        {
-            Ups_Service.ServiceAdapter.Init();// общая память службы, агент ее открывает
-            garmeLin.ServiceAdapter.Init();
-            Global._appPath = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/', '\\');
-            sqliteHelper.Connect();
-            sqliteHelper.createTestSheduleTable();// frmMain делает это через BatteryTestManager.Init
-            ready = true;
-        }
+        Agent.Open();
+        sqliteHelper.createTestSheduleTable();// frmMain делает это через BatteryTestManager.Init
         saved = keys.Select(sqliteHelper.getConfig).ToArray();
         ShutdownManager.Init();
         RemoteShutdowner.main = new RemoteShutdowner();

@@ -131,10 +131,7 @@ namespace garmeLin.Forms
             checkUps = addCheck(page, "Выключать ИБП после завершения работы ОС через, с:", 10, 70, ShutdownManager.shutdown_ups, "checkUps");
             numericUpsTime = addNumeric(page, 420, 70, 1, 990, ShutdownManager.shutdown_ups_time, "numericUpsTime");
             addLabel(page, "Перед завершением выполнить файл:", 10, 103);
-            textFilename = new TextBox();
-            textFilename.SetBounds(250, 100, 280, 22);
-            textFilename.Text = ShutdownManager.shutdown_filename;
-            page.Controls.Add(textFilename);
+            textFilename = addText(page, ShutdownManager.shutdown_filename, 250, 100, 280, "textFilename");
             addLabel(page, "Ожидание выполнения файла, мин:", 10, 133);
             numericFileTimeout = addNumeric(page, 420, 130, 1, 1440, ShutdownManager.shutdown_file_timeout, "numericFileTimeout");
             addLabel(page, "Предупреждать о завершении за, с:", 10, 163);
@@ -152,18 +149,11 @@ namespace garmeLin.Forms
             addLabel(page, "Протокол:", 10, 43);
             comboMode = addCombo(page, 120, 40, 100, new string[] { "TCP", "UDP" }, (int)rs.mode, "comboMode");
             addLabel(page, "IP-адрес:", 10, 73);
-            textIp = new TextBox();
-            textIp.Name = "textIp";
-            textIp.SetBounds(120, 70, 150, 22);
-            textIp.Text = rs.ip.ToString();
-            page.Controls.Add(textIp);
+            textIp = addText(page, rs.ip.ToString(), 120, 70, 150, "textIp");
             addLabel(page, "Порт:", 290, 73);
             numericPort = addNumeric(page, 340, 70, 1, 65535, rs.port, "numericPort");
             addLabel(page, "Пароль:", 10, 103);
-            textPassword = new TextBox();
-            textPassword.SetBounds(120, 100, 150, 22);
-            textPassword.Text = rs.password;
-            page.Controls.Add(textPassword);
+            textPassword = addText(page, rs.password, 120, 100, 150, "textPassword");
             addLabel(page, "Подключённые клиенты:", 10, 133);
             listClients = new ListView();
             listClients.View = View.Details;
@@ -208,6 +198,16 @@ namespace garmeLin.Forms
             TabPage page = new TabPage(text);
             tabs.TabPages.Add(page);
             return page;
+        }
+
+        TextBox addText(Control parent, string text, int x, int y, int width, string name)
+        {
+            TextBox box = new TextBox();
+            box.Name = name;
+            box.SetBounds(x, y, width, 22);
+            box.Text = text;
+            parent.Controls.Add(box);
+            return box;
         }
 
         Label addLabel(Control parent, string text, int x, int y)
