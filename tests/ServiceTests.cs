@@ -147,6 +147,18 @@ public class ServiceTests
         Assert.Equal("CT:(ACK=", Ask(ServiceAdapter.Commands.Cmd, "CT=", ServiceAdapter.Commands.CmdAns));
         Assert.Contains("BATTEST:20\n", WaitMessage("BATTEST:20"));
     }
+
+    [Fact]
+    public void OutletSwitchedByCommandIsReportedAndLogged()
+    {
+        long startId = long.Parse(Svc.Db("SELECT max(id) FROM messages")[0]);
+        Assert.Equal("SKOFF1:(ACK=", Ask(ServiceAdapter.Commands.Cmd, "SKOFF1=", ServiceAdapter.Commands.CmdAns));
+        Assert.Contains("RELAY1:0\n", WaitMessage("RELAY1:0"));
+        Assert.Equal("SKON1:(ACK=", Ask(ServiceAdapter.Commands.Cmd, "SKON1=", ServiceAdapter.Commands.CmdAns));
+        Assert.Contains("RELAY1:1\n", WaitMessage("RELAY1:1"));
+        Assert.Equal(new[] { "WARNING:Управляемый выход выключен по команде ПЭВМ", "MSG:Управляемый выход включен по команде ПЭВМ" },
+            Svc.Db("SELECT msg FROM messages WHERE id > @id AND msg LIKE '%Управляемый выход%'", startId));
+    }
 }
 
 public class ServiceTestsRules

@@ -72,6 +72,7 @@ namespace Ups_Service
         static int _mode = 0;
         static Random _rnd = new Random();
         static int _countdown = 0;
+        static bool _relay1 = true;
 
         static void stateChanging()
         {
@@ -165,7 +166,17 @@ namespace Ups_Service
                     break;
 
                 case "QSK1":
-                    SendAnswer("(1\r");
+                    SendAnswer(_relay1 ? "(1\r" : "(0\r");
+                    break;
+
+                case "SKON1":
+                    SendAnswer("(" + "ACK" + "\r");
+                    _relay1 = true;
+                    break;
+
+                case "SKOFF1":
+                    SendAnswer("(" + "ACK" + "\r");
+                    _relay1 = false;
                     break;
 
                 case "QWS":
