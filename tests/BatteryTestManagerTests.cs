@@ -3,7 +3,7 @@ using System.Linq;
 using garmeLin;
 using Xunit;
 
-public class BatteryTestManagerTests
+public class BatteryTestManagerTests : IDisposable
 {
     public BatteryTestManagerTests()
     {
@@ -13,8 +13,14 @@ public class BatteryTestManagerTests
         sqliteHelper.removeAllFromSheduleTable();
         BatteryTestManager.Reload();
         BatteryTestManager.parseBattest("10");
+        Global._ups_mode = 'L';// как frmMain.parseRawMode
         BatteryTestManager.onUPSModeChange('L');
         Ups_Service.ServiceAdapter.Reset();
+    }
+
+    public void Dispose()
+    {
+        sqliteHelper.removeAllFromSheduleTable();// оставшийся в расписании тест агент запустил бы в следующем прогоне
     }
 
     static string Sent()// команда, полученная службой
@@ -59,13 +65,16 @@ public class BatteryTestManagerTests
     [InlineData('B', "")]
     [InlineData('T', "")]
     [InlineData('L', "2")]
+    [InlineData('-', "")]// нет связи: setNoMode меняет только Global._ups_mode
     public void NoTestOnBatteryOrWhileOneRuns(char mode, string battest)
     {
         Schedule(TTTItem.periods.once, TTTItem.methods.test10s, DateTime.Now);
-        BatteryTestManager.onUPSModeChange(mode);
+        Global._ups_mode = mode;
+        if (mode != '-') BatteryTestManager.onUPSModeChange(mode);
         BatteryTestManager.parseBattest(battest);
         BatteryTestManager.check(DateTime.Now);
         Assert.Null(Sent());
+        Assert.NotEmpty(sqliteHelper.readTestSheduleTable());// тест остается в расписании
     }
 
     [Theory]

@@ -153,6 +153,7 @@ public class frmUPSConfigTests : IDisposable
             Find<NumericUpDown>(f, "numericUserTime").Value = 12;
             Click(f, "buttonSheduleAdd");
             added = sqliteHelper.readTestSheduleTable();
+            Global._ups_mode = 'L';
             BatteryTestManager.onUPSModeChange('L');
             BatteryTestManager.isTesting = false;
             BatteryTestManager.check(added[0].nextTime);// расписание менеджера перечитано

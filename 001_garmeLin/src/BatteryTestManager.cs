@@ -50,13 +50,13 @@ namespace garmeLin
 
         /// <summary>
         /// Запускает тест, время которого подошло,
-        /// только при работе от сети (режим L) и если тест не идет
+        /// только при связи с ИБП и работе от сети (режим L) и если тест не идет
         /// </summary>
         public static void check(DateTime now)
         {
             lock (locker)
             {
-                if (_mode != 'L' || isTesting) return;
+                if (Global._ups_mode != 'L' || isTesting) return;//без связи setNoMode ставит '-'
                 foreach (TTTItem item in items)
                 {
                     if (item.nextTime > now) continue;
