@@ -59,7 +59,10 @@ namespace UsbLibrary
         public void CheckDevicePresent()
         {
             if (SpecifiedDevice != null)
+            {
+                Raise(OnSpecifiedDeviceArrived);// при каждом вызове, пока устройство есть: MainThread ждет этого после ошибки записи
                 return;
+            }
             if (Environment.GetEnvironmentVariable("UPS_EMULATOR") != null)
             {
                 SpecifiedDevice = new SpecifiedDevice(this);
@@ -80,9 +83,12 @@ namespace UsbLibrary
 
         public void SendData(byte[] data)
         {
-            if (_stream != null)
+            if (Environment.GetEnvironmentVariable("UPS_EMULATOR") == null)
             {
-                _stream.Write(data);
+                HidStream stream = _stream;
+                if (stream == null)
+                    throw new InvalidOperationException("Устройство HID не открыто");
+                stream.Write(data);
             }
             else
             {
