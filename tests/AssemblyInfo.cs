@@ -5,9 +5,9 @@ using Xunit;
 using Xunit.Abstractions;
 using Xunit.Sdk;
 
-// MainThread, ServiceAdapter and the agent's Global are static and shared inside the test process
+// MainThread, ServiceAdapter и Global агента статические и общие для всего процесса тестов
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
-// xunit's default order follows hashes of the assembly's path: a clone elsewhere ran the tests in another order
+// порядок xunit по умолчанию зависит от хеша пути сборки: клон в другом каталоге выполнял тесты в другом порядке
 [assembly: TestCollectionOrderer("ByNameOrderer", "Tests")]
 [assembly: TestCaseOrderer("ByNameOrderer", "Tests")]
 

@@ -122,16 +122,25 @@ public class ShutdownTests : IDisposable
         Func<object[]> now = () => new object[] { ShutdownManager.shutdown_aftertime, ShutdownManager.shutdown_time, ShutdownManager.shutdown_lowlevel,
             ShutdownManager.shutdown_ups, ShutdownManager.shutdown_ups_time, ShutdownManager.shutdown_filename, ShutdownManager.shutdown_file_timeout,
             ShutdownManager.shutdown_warning, ShutdownManager.shutdown_warning_repeat, ShutdownManager.shutdown_type };
+        Action restart = () =>// как при новом запуске
+        {
+            ((System.Collections.IDictionary)typeof(sqliteHelper).GetField("settings", Private).GetValue(null)).Clear();
+            typeof(sqliteHelper).GetField("isConfigLoaded", Private).SetValue(null, false);
+        };
         try
         {
+            Svc.Db("DELETE FROM config WHERE parameter LIKE 'shutdown%'");
+            restart();
             ShutdownManager.shutdown_aftertime = false;
             ShutdownManager.shutdown_file_timeout = 7;
+            ShutdownManager.SaveConfig();// новые параметры: INSERT
+            ShutdownManager.shutdown_file_timeout = 8;
             object[] set = now();
-            ShutdownManager.SaveConfig();
-            ((System.Collections.IDictionary)typeof(sqliteHelper).GetField("settings", Private).GetValue(null)).Clear();// как при новом запуске
-            typeof(sqliteHelper).GetField("isConfigLoaded", Private).SetValue(null, false);
+            ShutdownManager.SaveConfig();// уже сохраненные: UPDATE
+            restart();
             ShutdownManager.Init();
             Assert.Equal(set, now());
+            Assert.Equal(keys, Svc.Db("SELECT parameter FROM config WHERE parameter LIKE 'shutdown%'").OrderBy(k => Array.IndexOf(keys, k)));
 
             foreach (var k in keys) sqliteHelper.updateConfig(k, "");
             ShutdownManager.Init();

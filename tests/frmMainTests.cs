@@ -267,19 +267,4 @@ public class frmMainTestsRules
         main.Parse("FLAG:EpbDeg");// та же строка не разбирается заново
         Assert.False(Global.curConfigFlag.GetFlag('p'));
     }
-
-    [Fact]
-    public void ConfigSavedAndLoadedBack()
-    {
-        sqliteHelper.updateConfig("frmMainTests", "1");
-        sqliteHelper.saveConfig();// новый параметр: INSERT
-        sqliteHelper.updateConfig("frmMainTests", "2");
-        sqliteHelper.saveConfig();// уже сохраненный: UPDATE
-        var type = typeof(sqliteHelper);
-        ((System.Collections.IDictionary)type.GetField("settings", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
-        type.GetField("isConfigLoaded", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
-        Assert.Equal("2", sqliteHelper.getConfig("frmMainTests"));
-        Assert.Single(Svc.Db("SELECT value FROM config WHERE parameter='frmMainTests'"));
-        Svc.Db("DELETE FROM config WHERE parameter='frmMainTests'");
-    }
 }

@@ -1,5 +1,5 @@
-// Stand-in for the SkinFramework skinning library, which no package registry serves.
-// frmMain declares a field of SkinningManager and never uses it, so the class is empty.
+// Замена библиотеки оформления SkinFramework, которую не раздаёт ни один реестр пакетов.
+// frmMain объявляет поле SkinningManager и нигде его не использует, поэтому класс пустой.
 namespace SkinFramework
 {
     public class SkinningManager

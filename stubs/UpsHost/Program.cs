@@ -1,11 +1,11 @@
 /*
- * Stand-in for Windows' service manager and for its shared memory across processes.
- * On Windows the service's shared memory (Global\ups_service_file) and mutex are seen by every
- * process; Mono keeps named maps and mutexes inside one process. So this host starts the service
- * as mono-service does (ServiceBase.RunService set to a callback, the service's Program.Main runs
- * ServiceBase.Run, the callback calls OnStart), then runs the agent's Program.Main in the same
- * process on an STA thread, and when the agent exits calls OnStop and ends the process.
- * Start: cd bin && MONO_IOMAP=all UPS_EMULATOR=1 mono ups_host.exe
+ * Замена диспетчера служб Windows и его общей памяти между процессами.
+ * В Windows общую память службы (Global\ups_service_file) и мьютекс видит каждый процесс;
+ * Mono держит именованные отображения и мьютексы внутри одного процесса. Поэтому этот хост запускает
+ * службу так же, как mono-service (ServiceBase.RunService указывает на обратный вызов, Program.Main службы
+ * выполняет ServiceBase.Run, обратный вызов вызывает OnStart), затем выполняет Program.Main агента в том же
+ * процессе в потоке STA, а когда агент завершается, вызывает OnStop и завершает процесс.
+ * Запуск: cd bin && MONO_IOMAP=all UPS_EMULATOR=1 mono ups_host.exe
  */
 using System;
 using System.IO;
@@ -23,7 +23,7 @@ namespace UpsHost
         {
             string dir = AppDomain.CurrentDomain.BaseDirectory;
 
-            // ServiceBase.Run calls the internal static delegate RunService when it is set (mono-service's way)
+            // ServiceBase.Run вызывает внутренний статический делегат RunService, если он задан (так делает mono-service)
             Type callbackType = typeof(ServiceBase).GetNestedType("RunServiceCallback", BindingFlags.NonPublic);
             FieldInfo runService = typeof(ServiceBase).GetField("RunService", BindingFlags.Static | BindingFlags.NonPublic);
             runService.SetValue(null, Delegate.CreateDelegate(callbackType, typeof(Program).GetMethod("StartServices", BindingFlags.Static | BindingFlags.NonPublic)));
