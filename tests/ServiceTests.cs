@@ -136,6 +136,9 @@ public class ServiceTests
         Assert.Equal("111L", Ask(ServiceAdapter.Commands.Init, "", ServiceAdapter.Commands.InitAns));
         Assert.Contains("RELAY1:1\n", WaitMessage("RELAY1:1"));
         Assert.Equal("QBV:(012.0 06 01 050 060=QSK1:(1=", Ask(ServiceAdapter.Commands.Cmd, "QBV=QSK1=", ServiceAdapter.Commands.CmdAns));
+        string[] many = Enumerable.Range(0, 10).Select(i => "MSG:" + new string('ж', 250) + i).ToArray();// вместе больше буфера в 4 КБ
+        foreach (string m in many) ServiceAdapter.addMessage(m);
+        Assert.Equal(many, WaitMessage(many[9]).Split('\n').Where(many.Contains));
     }
 
     [Fact]
@@ -309,6 +312,17 @@ public class ServiceTestsRules
         CommandProccessor.ParseCommand("T", "(ACK");// режим T так и не наступил
         for (int i = 0; i < 9; i++) CommandProccessor.onQGSNoChange("000000000000");
         Assert.Equal(new[] { "BATTEST:11" }, Svc.Taken());
+    }
+
+    [Fact]
+    public void OtherPollerReportsLossOnlyOfEstablishedConnection()// RequestThread: неудачная проба порта до связи не тревога
+    {
+        Svc.Set("MessageParser", "connectionState", false);
+        Svc.Call("RequestThread", "disconnectUsb");
+        Assert.Empty(Svc.Taken());
+        MessageParser.onConnect(true);
+        Svc.Call("RequestThread", "disconnectUsb");
+        Assert.Equal(new[] { "MSG:Соединение установлено", "USB:ON", "ALARM:Соединение прервано" }, Svc.Taken());
     }
 
     [Fact]

@@ -138,6 +138,8 @@ public class ShutdownTests : IDisposable
             object[] set = now();
             ShutdownManager.SaveConfig();// уже сохраненные: UPDATE
             restart();
+            ShutdownManager.SaveConfig();// сохранение до первого чтения конфигурации: тоже UPDATE
+            restart();
             ShutdownManager.Init();
             Assert.Equal(set, now());
             Assert.Equal(keys, Svc.Db("SELECT parameter FROM config WHERE parameter LIKE 'shutdown%'").OrderBy(k => Array.IndexOf(keys, k)));

@@ -74,6 +74,13 @@ public class MainForm : IDisposable
 
     public void ClickAndAnswerYes(string handler) { ClickAndAnswer(handler, f => f.DialogResult = DialogResult.Yes); }
 
+    public Form[] Balloons()// извещения пиктограммы в трее (в Mono - окна)
+    {
+        Form[] forms = null;
+        Run(() => forms = Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "BalloonWindow").ToArray());
+        return forms;
+    }
+
     public string[][] LogRows()// номер, текст, пиктограмма
     {
         string[][] rows = null;
@@ -226,6 +233,10 @@ public class frmMainTestsRules
     {
         main.Parse("RAWMODE:T");
         Assert.Equal(new object[] { "Режим: тестирование батареи", 'T', "Тестирование батареи" }, new object[] { main.Text("labelWorkMode"), Global._ups_mode, Global.curInfo.ups_status });
+        Form[] balloons = main.Balloons();
+        Assert.NotEmpty(balloons);// смена режима
+        main.Parse("RAWMODE:T");// тот же режим: извещения о смене нет
+        Assert.Empty(main.Balloons().Except(balloons));
         Global.connect = 2;
         main.Parse("ALARM:Соединение прервано");
         Assert.Equal(new object[] { "Режим: нет связи", 0u, '-' }, new object[] { main.Text("labelWorkMode"), Global.connect, Global._ups_mode });

@@ -52,6 +52,7 @@ namespace garmeLin
       catch (Exception ex)
       {
         Log.debugError(ex, "StartTCP");
+        if (listener != null) { listener.Close(); listener = null; }
         return false;
       }
     }
@@ -156,7 +157,7 @@ namespace garmeLin
         {
           if ((cl.state == 5) && (cl.name == name)) { client = cl; }
         }
-        if (client != null) { clients.Remove(client); }
+        if (client != null) { clients.Remove(client); client.handler.Close(); }
       }
     }
 

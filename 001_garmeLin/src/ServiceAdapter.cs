@@ -116,6 +116,7 @@ namespace garmeLin
     public static void Send(Commands type, string message)
     {
       // Prepare an buffer
+      lock (writeBuffer)// буфер общий для потоков агента: заполняется и пишется одним потоком за раз
       try
       {
         Array.Clear(writeBuffer, 0, 16);
@@ -161,6 +162,7 @@ namespace garmeLin
     public static void SendSpecial(Commands type)
     {
       // Prepare an buffer
+      lock (writeBuffer)
       try
       {
         Array.Clear(writeBuffer, 0, 16);

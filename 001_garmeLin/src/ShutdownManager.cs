@@ -165,9 +165,8 @@ namespace garmeLin
 
 
                 //если задан файл для выполения, то запустить его
-                if (shutdown_filename != "")
+                if (shutdown_filename != "" && myProsessStart())
                 {
-                    myProsessStart();
                     sqliteHelper.addMessage("MSG:Запущен исполняемый файл при закрытии ОС");
                     if (onUpdateMessages != null) onUpdateMessages();
 
@@ -222,7 +221,7 @@ namespace garmeLin
             }
             finally
             {
-                shutdownThread = null;
+                if (shutdownThread == Thread.CurrentThread) shutdownThread = null;//прерванный поток не стирает новый
             }
         }
 
@@ -272,7 +271,7 @@ namespace garmeLin
             }
             finally
             {
-                warningThread = null;
+                if (warningThread == Thread.CurrentThread) warningThread = null;//прерванный поток не стирает новый
             }
         }
 
@@ -285,8 +284,9 @@ namespace garmeLin
                 Process.Start(myProcessInfo);
                 return true;
             }
-            catch
+            catch (Exception ex)
             {
+                Log.logError("Не удалось запустить исполняемый файл при закрытии ОС: " + ex.Message);
                 return false;
             }
         }

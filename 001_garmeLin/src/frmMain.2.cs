@@ -120,13 +120,14 @@ namespace garmeLin
 
         void pictureBoxExportLog_Click(object sender, EventArgs e)
         {
+            StreamWriter sw = null;
             try
             {       
                 exportFileDialog.FileName = "log";
                 exportFileDialog.Filter = "csv files (*.csv)|*.csv";
                 if (exportFileDialog.ShowDialog() == DialogResult.OK && exportFileDialog.FileName.Length>0)
                 {
-                    var sw = new StreamWriter(exportFileDialog.FileName, false, Encoding.GetEncoding("windows-1251"));
+                    sw = new StreamWriter(exportFileDialog.FileName, false, Encoding.GetEncoding("windows-1251"));
                     var msgs = sqliteHelper.getMessages();
                     int i = 1;
                     int level = 0;
@@ -175,6 +176,8 @@ namespace garmeLin
             }
             catch
             {
+                try { if (sw != null) sw.Close(); }
+                catch { }
                 Log.logError("Не удалось сохранить файл", true);
             }
             
@@ -343,9 +346,9 @@ namespace garmeLin
         {
             try
             {
-                updateView.Enabled = true;
                 Invoke(new MethodInvoker(delegate()
                 {
+                    updateView.Enabled = true;// таймер формы работает только в потоке формы
                     labelGettingDataMsg.Visible = false;
                     labelErrorMsg.Visible = false;
                 }));
@@ -601,7 +604,7 @@ namespace garmeLin
             try
             {
                 string[] MSG = msg.Split(':');
-                string[] word = MSG[1].Split(' ');
+                string[] word = (MSG.Length > 1 ? MSG[1] : "").Split(' ');
                 string status;
                 switch (MSG.Length)
                 {

@@ -11,7 +11,8 @@ namespace garmeLin
     {
       string tmpMode = null;
       bool bFirst = (Global._ups_mode == '-');
-      if (mode[0] != Global._ups_mode)
+      bool bChanged = (mode[0] != Global._ups_mode);
+      if (bChanged)
       {
         Global._ups_mode = mode[0];
         try
@@ -88,7 +89,7 @@ namespace garmeLin
         {
           this.notifyTrayIcon.ShowBalloonTip(2000, "Текущий режим", tmpMode, ToolTipIcon.Warning);
         }
-        else
+        else if (bChanged)
         {
           this.notifyTrayIcon.ShowBalloonTip(2000, "Смена режима", tmpMode, ToolTipIcon.Warning);
         }
@@ -469,6 +470,11 @@ namespace garmeLin
         case "2000RE":
           {
             setImage3(Resources._2000re);
+          }
+          break;
+        case "3000RE":
+          {
+            setImage3(Resources._3000re);
           }
           break;
         case "3000":

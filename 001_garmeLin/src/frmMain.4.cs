@@ -56,6 +56,7 @@ public partial class frmMain : Form
 	}
 	private void updateMessages()
 	{
+	    bool isUpdating = false;// BeginUpdate выполнен, EndUpdate нужен и при ошибке
 	    try
         {
             List<appMessage> curAppMessages 	= new List<appMessage>();
@@ -67,6 +68,7 @@ public partial class frmMain : Form
 			// control, even when this method is called from elsewhere.
 			this.Invoke(new MethodInvoker(delegate () {
 				listViewMessages.BeginUpdate();
+				isUpdating = true;
 				listViewMessages.Items.Clear();
 			}));
 
@@ -170,6 +172,9 @@ public partial class frmMain : Form
 		        // log.
 		        Log.debugInfo("App.updateMessages - " + ex.ToString());
                 Log.logError("Ошибка чтения журнала событий: " + ex.Message.ToString());
+	        try {
+	            if (isUpdating) this.Invoke(new MethodInvoker(delegate () { listViewMessages.EndUpdate(); }));
+	        } catch { }
 	    }
 	}
 
@@ -197,6 +202,11 @@ public partial class frmMain : Form
 			components.Dispose();
 		}
 		base.Dispose(disposing);
+		if (disposing) {
+			private_fonts.Dispose();
+			System.Runtime.InteropServices.Marshal.FreeCoTaskMem(pFont);
+			pFont = IntPtr.Zero;
+		}
 	}
 	
 }

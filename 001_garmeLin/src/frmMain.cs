@@ -25,6 +25,7 @@ namespace garmeLin
         private Thread _receiveThread;                      // Поток опроса ИБП
         private Bitmap[] _batteryBitmaps = new []{Resources.x1, Resources.x2, Resources.x3, Resources.x4, Resources.x5, Resources.x6, Resources.x7, Resources.x8, Resources.x9, Resources.x10, Resources.x11, Resources.x12, Resources.x13, Resources.x14, Resources.x15, Resources.x16, Resources.x17, Resources.x18, Resources.x19, Resources.x20, Resources.x21, Resources.x22, Resources.x23, Resources.x24, Resources.x25, Resources.x26, Resources.x27, Resources.x28, Resources.x29, Resources.x30, Resources.x31, Resources.x32, Resources.x33, Resources.x34, Resources.x35, Resources.x36, Resources.x37, Resources.x38, Resources.x39, Resources.x40, Resources.x41, Resources.x42, Resources.x43, Resources.x44, Resources.x45, Resources.x46, Resources.x47, Resources.x48, Resources.x49, Resources.x50, Resources.x51, Resources.x52, Resources.x53, Resources.x54, Resources.x55, Resources.x56, Resources.x57, Resources.x58, Resources.x59, Resources.x60, Resources.x61, Resources.x62, Resources.x63, Resources.x64, Resources.x65, Resources.x66, Resources.x67, Resources.x68, Resources.x69, Resources.x70, Resources.x71, Resources.x72, Resources.x73, Resources.x74, Resources.x75, Resources.x76, Resources.x77, Resources.x78, Resources.x79, Resources.x80, Resources.x81, Resources.x82, Resources.x83, Resources.x84, Resources.x85, Resources.x86, Resources.x87, Resources.x88, Resources.x89, Resources.x90, Resources.x91, Resources.x92, Resources.x93, Resources.x94, Resources.x95, Resources.x96, Resources.x97, Resources.x98, Resources.x99, Resources.x100 };
         private PrivateFontCollection private_fonts = new PrivateFontCollection();
+        private IntPtr pFont = IntPtr.Zero;                 // память шрифта, нужна коллекции до закрытия формы
         private bool is_sound;                      // состояние проигрывания звуков
         private string cur_menu_item;               // выбранная в меню страница
         [DllImport("gdi32.dll")]
@@ -356,14 +357,13 @@ namespace garmeLin
             string[] names = Assembly.GetExecutingAssembly().GetManifestResourceNames();
             Stream stFont = Assembly.GetExecutingAssembly().GetManifestResourceStream(fname);
 
-            IntPtr pFont = Marshal.AllocCoTaskMem((int)stFont.Length);
+            pFont = Marshal.AllocCoTaskMem((int)stFont.Length);
             byte[] fBytes = new byte[stFont.Length];
             stFont.Read(fBytes, 0, (int)stFont.Length);
             Marshal.Copy(fBytes, 0, pFont, (int)stFont.Length);
 
             private_fonts.AddMemoryFont(pFont, (int)stFont.Length);
             stFont.Close();
-            Marshal.FreeCoTaskMem(pFont);
         }
 
         // Изменение размеров формы
@@ -450,6 +450,7 @@ namespace garmeLin
         {
             frmAboutBox aboutForm = new frmAboutBox();
             aboutForm.ShowDialog();
+            aboutForm.Dispose();
         }
 
         // Выполнение пункта "Выход" меню пиктограммы в трее
@@ -743,6 +744,7 @@ namespace garmeLin
             }
             catch
             {
+                if (key != null) key.Close();
                 return string.Empty;
             }
             return browser;

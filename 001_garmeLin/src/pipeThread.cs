@@ -78,6 +78,11 @@ namespace garmeLin
                 }
                 catch (Exception)
                 {
+                    try
+                    {
+                        _serverStream.Dispose();
+                    }
+                    catch { }
                     Thread.Sleep(1000);
                     continue;
                 }
@@ -294,10 +299,18 @@ namespace garmeLin
                 }
                 catch (Exception)
                 {
+                    try
+                    {
+                        _clientStream.Dispose();
+                    }
+                    catch { }
+                    Thread.Sleep(100);
+                    continue;
                 }
                 #endregion
                 break;
             }
+            _clientState = 3;
         }
 
         public void StartClientThread()

@@ -424,6 +424,9 @@ namespace garmeLin
         /// </summary>
         public static void updateConfig(string parameter, string value)
         {
+            // сначала загрузить конфигурацию, чтобы параметр,
+            // уже сохраненный в базе, обновился, а не добавился повторно
+            if(!isConfigLoaded) _LoadConfig();
             // если такого параметра еще нету в памяти,
             // значит это новый параметр нужно его добавить
             // тут же

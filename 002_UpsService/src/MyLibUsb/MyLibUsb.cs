@@ -173,6 +173,7 @@ namespace MyLibUsb
         private const byte LIBUSB_ENDPOINT_OUT = 0x00;
         private const byte LIBUSB_RECIPIENT_INTERFACE = 0x01;
         private const byte LIBUSB_REQUEST_TYPE_CLASS = (0x01 << 5);
+        private const int LIBUSB_ERROR_TIMEOUT = -7;
 
         public static int Init()
         {
@@ -242,6 +243,7 @@ namespace MyLibUsb
                     if ((offset + 8) > bufferSize) throw new Exception("Buffer too small, need " + (offset + 8));
                     rv = UsbNativeMethods.InterruptTransfer(_device, bEndPoint, (bufPtr + offset), 8, ref transferred, 200);
                 }//while
+                if (rv != LIBUSB_ERROR_TIMEOUT) throw new Exception("Error while reading");//конец ответа - только таймаут
                 offset += transferred;
             }//fixed
             return offset;

@@ -222,8 +222,9 @@ namespace Ups_Service
                 }
                 #endregion
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Log.logError(ex, "Ошибка разбора ответа на " + command);
             }
             return false;
         }//Parse
@@ -401,7 +402,10 @@ namespace Ups_Service
                 {
                     break;
                 }
-                catch { }
+                catch (Exception x)
+                {
+                    Log.logError(x, "RequestThread.Loop");
+                }
             }
         }
 
@@ -493,6 +497,7 @@ namespace Ups_Service
                     cycles_error++;
                     if (cycles_error >= 2)
                     {
+                        cycles_error = 0;
                         if (_isUsbConnected) disconnectUsb();
                         if (MyComPort.IsOpen()) disconnectCom();
                     }
@@ -506,7 +511,7 @@ namespace Ups_Service
         {
             string reply = usb ? UsbCycle("QMD")
                                : ComCycle("QMD");
-            if (reply == null) return false;
+            if (string.IsNullOrEmpty(reply)) return false;
             if (reply[0] != '(') return false;
             return true;
         }
@@ -705,7 +710,7 @@ namespace Ups_Service
         private static void disconnectUsb()
         {
             Log.logError("Usb disconnected");
-            MessageParser.onDisconnect();
+            if (MessageParser.connectionState) MessageParser.onDisconnect();//неудачная проба без связи - не потеря связи
             try
             {
                 MyUsb.Close();
@@ -734,7 +739,7 @@ namespace Ups_Service
             Log.logError("Com port disconnected");
             _comThread.Abort();
             MyComPort.ClosePortSync();
-            MessageParser.onDisconnect();
+            if (MessageParser.connectionState) MessageParser.onDisconnect();
         }
     }//RequestThread class
     #endregion

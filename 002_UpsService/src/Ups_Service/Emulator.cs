@@ -37,9 +37,9 @@ namespace Ups_Service
 
         static void MainThread()
         {
-            try
+            while (true)
             {
-                while (true)
+                try
                 {
                     lock (inputQueue)
                     {
@@ -63,10 +63,10 @@ namespace Ups_Service
 
                         Thread.Sleep(100);
                     }
-                    Thread.Sleep(100);
                 }
+                catch (Exception ex) { Log.logError("Error in emulator:" + ex.Message); }// ошибка одной команды не останавливает эмулятор
+                Thread.Sleep(100);
             }
-            catch (Exception ex) { Log.logError("Error in emulator:" + ex.Message); }
         }
 
         static int _mode = 0;

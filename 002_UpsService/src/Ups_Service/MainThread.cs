@@ -202,7 +202,7 @@ namespace Ups_Service {
                         j = 0;
                         MODE = '-';
                         state = "wait_connecting";
-                        current_flags.Initialize();
+                        Array.Clear(current_flags, 0, current_flags.Length);
                         break;
                     case "wait_connecting":
                         if (usb_present) {
@@ -641,6 +641,7 @@ namespace Ups_Service {
                }
            }
            catch (Exception ex) {
+               Log.logError(ex, "Ошибка разбора ответа на " + command);
            }
            return false;
        }

@@ -72,6 +72,11 @@ namespace Ups_Service
 				catch( Exception e)
 				{
 					if( Log.LogLevel > 0) Log.logError( e, "Wait for connections failed");
+					try
+					{
+						_serverStream.Dispose();
+					}
+					catch{}
 					Thread.Sleep( 1000);
 					continue;
 				}
@@ -282,11 +287,18 @@ namespace Ups_Service
 				catch( ThreadAbortException ) {}
 				catch ( Exception )
 				{
+					try
+					{
+						_clientStream.Close();
+						_clientStream.Dispose();
+					}
+					catch{}
 					Thread.Sleep( 100);
 					continue;
 				}
 				break;
 			}
+			_clientState = 3;
 		}
 
 		public void StartClientThread()

@@ -26,12 +26,13 @@ namespace Ups_Service
                     Init();
                 }
 
-                SQLiteConnection conn = new SQLiteConnection();
-                conn.ConnectionString = connString;
+                using (SQLiteConnection conn = new SQLiteConnection())
+                {
+                    conn.ConnectionString = connString;
 
-                conn.Open();
-                conn.Close();
-                conn.Dispose();
+                    conn.Open();
+                    conn.Close();
+                }
 
                 return true;
             }

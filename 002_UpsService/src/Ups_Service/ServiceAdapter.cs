@@ -94,11 +94,14 @@ namespace Ups_Service
                 String str = "";
                 lock (_messages)
                 {
-                    for (LinkedListNode<String> msg = _messages.First; msg != null; msg = msg.Next)
+                    // столько сообщений, сколько входит в буфер обмена; остальные уйдут со следующим ответом
+                    for (LinkedListNode<String> msg = _messages.First; msg != null; msg = _messages.First)
                     {
+                        if (str != "" && Encoding.UTF8.GetByteCount(str + msg.Value + "\n") > writeBuffer.Length - 16)
+                            break;
                         str += msg.Value + "\n";
+                        _messages.RemoveFirst();
                     }
-                    _messages.Clear();
                 }
                 ServiceAdapter.Send(ServiceAdapter.Commands.ReqAns, str);
             }
