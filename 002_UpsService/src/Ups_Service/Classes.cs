@@ -291,6 +291,7 @@ namespace Ups_Service
 
         public static void onDisconnect()
         {
+            if (!connectionState) return;//неудачная проба порта без связи - не потеря связи
             MainThread.addMessageToSend("ALARM:Соединение прервано");
             if (useDatabase) SQLiteAdapter.InsertEvent("ALARM:Соединение прервано");
             connectionState = false;
@@ -710,7 +711,7 @@ namespace Ups_Service
         private static void disconnectUsb()
         {
             Log.logError("Usb disconnected");
-            if (MessageParser.connectionState) MessageParser.onDisconnect();//неудачная проба без связи - не потеря связи
+            MessageParser.onDisconnect();
             try
             {
                 MyUsb.Close();
@@ -739,7 +740,7 @@ namespace Ups_Service
             Log.logError("Com port disconnected");
             _comThread.Abort();
             MyComPort.ClosePortSync();
-            if (MessageParser.connectionState) MessageParser.onDisconnect();
+            MessageParser.onDisconnect();
         }
     }//RequestThread class
     #endregion
