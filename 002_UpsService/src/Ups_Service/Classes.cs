@@ -484,8 +484,7 @@ namespace Ups_Service
                     {
                         if (Log.LogLevel > 0) Log.logError("Cmd answer:" + answer);
                         CommandProccessor.ParseCommand(cmd, answer);
-                        string full_message = String.Format("{0}:{1}=", cmd, answer.TrimEnd(new char[] { '\r', '\n' }));
-                        MainThread.addCommandAnswer(full_message);
+                        MainThread.addCommandAnswer(String.Format("{0}:{1}=", cmd, answer.TrimEnd(new char[] { '\r', '\n' })));
                     }
                     else //Если команда не прешла с порта
                     {
@@ -520,14 +519,14 @@ namespace Ups_Service
 
         private static void tryConnect()
         {
-            bool usuccess = false;
-            if (!_isUsbConnected) usuccess = connectUsb();
-            if (usuccess)
+            bool success = false;
+            if (!_isUsbConnected) success = connectUsb();
+            if (success)
                 if (!sendTestCommand(true))
                 {
                     if (Log.LogLevel > 0) Log.logError("Неверный ответ на команду USB");
                     disconnectUsb();
-                    usuccess = false;
+                    success = false;
                 }
                 else
                 {
@@ -536,13 +535,13 @@ namespace Ups_Service
                 }
 
 
-            if (!usuccess && !MyComPort.IsOpen())
+            if (!success && !MyComPort.IsOpen())
             {//Использовать Com порт
                 int maxCount = 5;
                 while (maxCount > 0)
                 {
-                    usuccess = connectCom();
-                    if (usuccess)
+                    success = connectCom();
+                    if (success)
                     {
                         if (!sendTestCommand(false))
                         {
@@ -553,7 +552,7 @@ namespace Ups_Service
                             if (maxCount > 0)
                             {
                                 maxCount--;
-                                usuccess = false;
+                                success = false;
                                 continue;
                             }
                         }

@@ -99,7 +99,7 @@ namespace Ups_Service
 			_sendState = 0;
 		}
 
-		public static bool onModeChanged(char newmode, string msgNewMode_)
+		public static bool onModeChanged(char newmode, string msgNewMode)
 		{
 			if (newmode == 'T')
 			{
@@ -113,7 +113,7 @@ namespace Ups_Service
 			{
 				if (_testState > 0)
 				{
-					msgMode = msgNewMode_;
+					msgMode = msgNewMode;
 					_isModeChanged = true;
 					return true;
 				}
@@ -146,11 +146,11 @@ namespace Ups_Service
 			}
 		}
 		
-		public static bool onQWSChange(int num, bool on, string errorMessage)
+		public static bool onQWSChange(int bit, bool on, string errorMessage)
 		{
-			if (num == 0)
+			if (bit == 0)
 				_warnNoBattery = on;
-			else if (num == 55)
+			else if (bit == 55)
 				_warnBatError = on;
 
 			if (on)

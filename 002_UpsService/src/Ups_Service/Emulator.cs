@@ -148,21 +148,21 @@ namespace Ups_Service
                     break;
 
                 case "QMOD":
-                    string temp;
+                    string answer;
                     switch(_mode)
                     {
                         case 0:
-                            temp = "(L" + "\r"; break;
+                            answer = "(L" + "\r"; break;
                         case 1:
-                            temp = "(B" + "\r"; break;
+                            answer = "(B" + "\r"; break;
                         case 2:
-                            temp = "(T" + "\r"; break;
+                            answer = "(T" + "\r"; break;
 
                         default:
-                            temp = "(NAK\r"; break;
+                            answer = "(NAK\r"; break;
                     }
 
-                    SendAnswer(temp);
+                    SendAnswer(answer);
                     break;
 
                 case "QSK1":

@@ -451,7 +451,7 @@ namespace Ups_Service {
        private static bool read_message(String command, String pipe_command, String message) {
            String[] m;
            char[] b = new char[256];
-           string tempswitch;
+           string eventMessage;
            try {
                if ((message != null) && (message != "(NAK\r")) {
                    message = message.Remove(0, 1);
@@ -530,12 +530,12 @@ namespace Ups_Service {
                            return true;
                        case "QSK1":
                            if (message[0] != relay1State) {
-                               tempswitch = "";
+                               eventMessage = "";
                                if (message[0] == '0') {
                                    if (CommandProccessor.cmdRelayOff){
-                                       tempswitch = "WARNING:Управляемый выход выключен по команде ПЭВМ";
+                                       eventMessage = "WARNING:Управляемый выход выключен по команде ПЭВМ";
                                    }else{
-                                       tempswitch = "WARNING:Управляемый выход выключен";
+                                       eventMessage = "WARNING:Управляемый выход выключен";
                                    }
                                    CommandProccessor.cmdRelayOff=false;
                                    relay1State ='0';
@@ -544,10 +544,10 @@ namespace Ups_Service {
                                    if (message[0] == '1')
                                    {
                                        if (CommandProccessor.cmdRelayOn){
-                                           tempswitch = "MSG:Управляемый выход включен по команде ПЭВМ";
+                                           eventMessage = "MSG:Управляемый выход включен по команде ПЭВМ";
                                        }else
                                        {
-                                           tempswitch = "MSG:Управляемый выход включен";
+                                           eventMessage = "MSG:Управляемый выход включен";
                                        }
                                        CommandProccessor.cmdRelayOn=false;
                                        relay1State = '1';
@@ -556,10 +556,10 @@ namespace Ups_Service {
                                        Log.logError("Неизвестное состояние управляемой розетки: " + message[0]);
                                    }
                                }
-                               if (tempswitch.Length > 0) {
-                                   ServiceAdapter.addMessage(tempswitch);
+                               if (eventMessage.Length > 0) {
+                                   ServiceAdapter.addMessage(eventMessage);
                                    if (useDatabase) {
-                                       SQLiteAdapter.InsertEvent(tempswitch);
+                                       SQLiteAdapter.InsertEvent(eventMessage);
                                    }
                                }
                            }
@@ -583,26 +583,26 @@ namespace Ups_Service {
                            return true;
                        case "QWS":
                            b = message.ToCharArray();
-                           tempswitch = "";
+                           eventMessage = "";
                            int i;
                            for (i = 0; i < 64; i++) {
                                if (current_flags[i] != (byte)(b[i] - '0')) {
-                                   tempswitch = "";
+                                   eventMessage = "";
                                    if (b[i] == '1') {
                                        if (i == 14) {// программое выкл
                                            if (CommandProccessor.cmdSwitchOff == false) {
-                                               tempswitch = "WARNING:Дистанционное выключение по команде AS/400";
+                                               eventMessage = "WARNING:Дистанционное выключение по команде AS/400";
                                            }
                                            CommandProccessor.cmdSwitchOff = false;
                                        }
                                        else {
                                            if ((i == 0) || (i == 55)) {
                                                if (CommandProccessor.onQWSChange(i, true, Messages.getWarning(i)) == false) {
-                                                   tempswitch = Messages.getWarning(i);
+                                                   eventMessage = Messages.getWarning(i);
                                                }
                                            }
                                            else {
-                                               tempswitch = Messages.getWarning(i);
+                                               eventMessage = Messages.getWarning(i);
                                            }
                                        }
                                    }
@@ -610,18 +610,18 @@ namespace Ups_Service {
                                        if (b[i] == '0') {
                                            if ((i == 0) || (i == 55)) {
                                                if (CommandProccessor.onQWSChange(i, false, Messages.getWarning(i + 70)) == false) {
-                                                   tempswitch = Messages.getWarning(i + 70);
+                                                   eventMessage = Messages.getWarning(i + 70);
                                                }
                                            }
                                            else {
-                                               tempswitch = Messages.getWarning(i + 70);
+                                               eventMessage = Messages.getWarning(i + 70);
                                            }
                                        }
                                    }
-                                   if (tempswitch.Length>0){
-                                       ServiceAdapter.addMessage(tempswitch);
+                                   if (eventMessage.Length>0){
+                                       ServiceAdapter.addMessage(eventMessage);
                                        if (useDatabase) {
-                                           SQLiteAdapter.InsertEvent(tempswitch);
+                                           SQLiteAdapter.InsertEvent(eventMessage);
                                        }
                                    }
                                    current_flags[i] = (byte)(b[i] - '0');

@@ -220,9 +220,9 @@ namespace Ups_Service
                             String value = mc[0].Groups[2].Value;
                             try
                             {
-                                int num = Int32.Parse(title);
-                                if (num >= 0 && num < 132)
-                                    warnings[num] = value;
+                                int code = Int32.Parse(title);
+                                if (code >= 0 && code < 132)
+                                    warnings[code] = value;
                             }
                             catch { }
                         }

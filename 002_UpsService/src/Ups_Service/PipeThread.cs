@@ -257,11 +257,11 @@ namespace Ups_Service
 					while( _clientState == 1 && errors < 3)
 					{
 
-						int r = _clientStream.Read( _clientBuffer, 0, 1024*16);
+						int bytesRead = _clientStream.Read( _clientBuffer, 0, _clientBuffer.Length);
 
-						if( r > 0)
+						if( bytesRead > 0)
 						{
-							String	recvText = System.Text.Encoding.UTF8.GetString( _clientBuffer, 0, r);
+							String	recvText = System.Text.Encoding.UTF8.GetString( _clientBuffer, 0, bytesRead);
 							lock( _receivedMessages)
 							{
 								_receivedMessages.Enqueue( recvText);

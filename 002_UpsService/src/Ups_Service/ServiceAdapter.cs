@@ -59,8 +59,8 @@ namespace Ups_Service
                 securityMutex.AddAccessRule(new MutexAccessRule(everyone, MutexRights.Modify | MutexRights.Synchronize, AccessControlType.Allow));
 
                 _file = MemoryMappedFile.CreateOrOpen("Global\\ups_service_file", 1048576, MemoryMappedFileAccess.ReadWrite, MemoryMappedFileOptions.None, securityMMF, System.IO.HandleInheritability.None);
-                Boolean notCreated;
-                _file_mutex = new Mutex(false, "Global\\ups_service_mut", out notCreated, securityMutex);
+                Boolean createdNew;
+                _file_mutex = new Mutex(false, "Global\\ups_service_mut", out createdNew, securityMutex);
             }
             catch (System.IO.FileNotFoundException exn)
             {
