@@ -181,7 +181,7 @@ namespace garmeLin
         client.handler = handler;
         lock (clients) { clients.Add(client); }
         sendInitData(client);
-        handler.BeginReceive(client.buffer, 0, 1024, 0,
+        handler.BeginReceive(client.buffer, 0, client.buffer.Length, 0,
             new AsyncCallback(ReadCallback), client);
         UpdateClientList();
       }
@@ -281,7 +281,7 @@ namespace garmeLin
         if (isChanged) { UpdateClientList(); }
 
         handler.BeginReceive(
-            client.buffer, 0, 1024, 0, new AsyncCallback(ReadCallback), client);
+            client.buffer, 0, client.buffer.Length, 0, new AsyncCallback(ReadCallback), client);
       }
       catch (Exception ex)
       {
@@ -443,7 +443,7 @@ namespace garmeLin
     public void onShutdownStateChange(int state)
     {
       if (state == 1) { RunShutdown(); return; }
-      if (state == 2) { LowBattery(); return; }
+      if (state == ShutdownManager.States.BattQue2min) { LowBattery(); return; }
       if (state == 0) { CancelShutdown(); return; }
     }
     public bool Ping()

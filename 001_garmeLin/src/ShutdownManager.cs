@@ -119,7 +119,7 @@ namespace garmeLin
                 warningThread.Start(getTotalShutdownTime_s());
             }
             
-            if ((newState == 2) && shutdown_lowlevel && _state<state.fileexecution) //низкий уровень батареи
+            if ((newState == States.BattQue2min) && shutdown_lowlevel && _state<state.fileexecution) //низкий уровень батареи
             {
                 sqliteHelper.addMessage("WARNING:Досрочное закрытие ОС из-за разряда батареи");
                 if (onUpdateMessages != null) onUpdateMessages();

@@ -7,6 +7,7 @@ using System.Threading;
 
 using System.Drawing;
 using SkinFramework;
+using garmeLin.Classes;
 
 namespace garmeLin
 {
@@ -168,7 +169,7 @@ namespace garmeLin
                             default: continue;
                         }
                         DateTime dt = DateTime.FromFileTime(msg.pubDate);
-                        sw.WriteLine(i.ToString() + ";" + level.ToString()+";"+str.ToString() + ";" + dt.ToString("yyyy.MM.dd") + ";" + dt.ToString("HH:mm:ss"));
+                        sw.WriteLine(i.ToString() + ";" + level.ToString()+";"+str + ";" + dt.ToString("yyyy.MM.dd") + ";" + dt.ToString("HH:mm:ss"));
                         i++;
                     }
                     sw.Close();
@@ -230,11 +231,11 @@ namespace garmeLin
                 }
                 if (Global.curParameters.batcap == "")
                     Global.curParameters.batcap = "1";
-                int a = -1;
-                int.TryParse(Global.curParameters.batcap, out a);
-                a--;
-                if (a >= 0 && a < 100)
-                    pictureBoxBattery.Image = _batteryBitmaps[a];
+                int capacity = -1;
+                int.TryParse(Global.curParameters.batcap, out capacity);
+                capacity--;
+                if (capacity >= 0 && capacity < 100)
+                    pictureBoxBattery.Image = _batteryBitmaps[capacity];
                 else
                     pictureBoxBattery.Image = _batteryBitmaps[9];
 
@@ -248,7 +249,7 @@ namespace garmeLin
             catch (Exception ex)
             {
                 Log.debugInfo("App.Tick - " + ex.ToString());
-                Log.logError("Ошибка обработки данных: "+ex.Message.ToString());
+                Log.logError("Ошибка обработки данных: "+ex.Message);
             }
         }
 
@@ -316,8 +317,8 @@ namespace garmeLin
                     labelGettingDataMsg.Visible = false;
                     groupBoxMonitor3Ph.Visible = false;
                     groupBoxMonitor3Ph.Enabled = false;
-                    pictureBox3.Image = null;
-                    pictureBox2.Image = null;
+                    pictureBoxModel.Image = null;
+                    pictureBoxConnection.Image = null;
                     label4.Visible = false;
                     label5.Visible = false;
                     label9.Visible = false;
@@ -482,14 +483,14 @@ namespace garmeLin
                                     {
                                         Invoke(new MethodInvoker(delegate()
                                         {
-                                            pictureBox2.Image = Properties.Resources.usb;
+                                            pictureBoxConnection.Image = Properties.Resources.usb;
                                         }));
                                     }
                                     else
                                     {
                                         Invoke(new MethodInvoker(delegate()
                                         {
-                                            pictureBox2.Image = Properties.Resources.rs;
+                                            pictureBoxConnection.Image = Properties.Resources.rs;
                                         }));
                                     }
                                     if(msg.Length > 3)
@@ -533,42 +534,42 @@ namespace garmeLin
 
         private String StringFormat(String s, int decm)
         {
-            String[] tmp;
+            String[] parts;
             if (s == null || s == "")
             {
-                string a = "0";
+                string result = "0";
                 if (decm > 0)
                 {
-                    a += ",";
+                    result += ",";
                     while(decm-->0)
-                        a += "0";
+                        result += "0";
                 }
-                return a;
+                return result;
             }
-            tmp = s.Split('.');
-            tmp[0] = tmp[0].TrimStart('0');
-            if (tmp[0] == "")
-                tmp[0] = "0";
+            parts = s.Split('.');
+            parts[0] = parts[0].TrimStart('0');
+            if (parts[0] == "")
+                parts[0] = "0";
             if (decm > 0)
             {
-                tmp[0] += ",";
-                if (tmp.Length < 2 || tmp[1].Length <= 0)
+                parts[0] += ",";
+                if (parts.Length < 2 || parts[1].Length <= 0)
                     while (decm-- > 0)
-                        tmp[0] += "0";
+                        parts[0] += "0";
                 else
                 {
-                    if (tmp[1].Length >= decm)
-                        tmp[0] += tmp[1].Substring(0, decm);
-                    else if (tmp[1].Length < decm)
+                    if (parts[1].Length >= decm)
+                        parts[0] += parts[1].Substring(0, decm);
+                    else if (parts[1].Length < decm)
                     {
-                        tmp[0] += tmp[1];
-                        decm -= tmp[1].Length;
+                        parts[0] += parts[1];
+                        decm -= parts[1].Length;
                         while (decm-- > 0)
-                            tmp[0] += "0";
+                            parts[0] += "0";
                     }
                 }
             }
-            return tmp[0];
+            return parts[0];
         }
 
         private void onStop()
@@ -685,14 +686,14 @@ namespace garmeLin
                     case "MEASURE":	
                         try
                         {
-			                Global.curInfo.inputVoltage = StringFormat(word[0], 1);//входное напряжение
-                            Global.curInfo.inputFrenq = StringFormat(word[1], 1);
-                			Global.curInfo.outputVoltage = StringFormat(word[2], 1);//выходное напряжение
-			                Global.curInfo.outputFrenq = StringFormat(word[3], 1);
-			                Global.curInfo.outputCurrent_Sum = StringFormat(word[4], 1);
-                			Global.curInfo.outputLoad = StringFormat(word[5], 1);//выходная приведенная нагрузка
-			                Global.curInfo.batteryPlusVoltage = StringFormat(word[8],1);
-			                Global.curInfo.temperature = StringFormat(word[10], 1);
+			                Global.curInfo.inputVoltage = StringFormat(word[0], (int)eFormatID.Float1);//входное напряжение
+                            Global.curInfo.inputFrenq = StringFormat(word[1], (int)eFormatID.Float1);
+                			Global.curInfo.outputVoltage = StringFormat(word[2], (int)eFormatID.Float1);//выходное напряжение
+			                Global.curInfo.outputFrenq = StringFormat(word[3], (int)eFormatID.Float1);
+			                Global.curInfo.outputCurrent_Sum = StringFormat(word[4], (int)eFormatID.Float1);
+                			Global.curInfo.outputLoad = StringFormat(word[5], (int)eFormatID.Float1);//выходная приведенная нагрузка
+			                Global.curInfo.batteryPlusVoltage = StringFormat(word[8], (int)eFormatID.Float1);
+			                Global.curInfo.temperature = StringFormat(word[10], (int)eFormatID.Float1);
                         }
 		                catch(Exception ex) {}
                         if (Global.connect == 1)
@@ -704,62 +705,62 @@ namespace garmeLin
                     case "MEAS_3PH_IV":
                         try
                         {
-                            Global.curInfo.inputVoltage_L1 = StringFormat(word[0], 1);
-                            Global.curInfo.inputVoltage_L2 = StringFormat(word[1], 1);
-                            Global.curInfo.inputVoltage_L3 = StringFormat(word[2], 1);
-                            Global.curInfo.inputLineVoltage_L1L2 = StringFormat(word[3], 1);
-                            Global.curInfo.inputLineVoltage_L2L3 = StringFormat(word[4], 1);
-                            Global.curInfo.inputLineVoltage_L3L1 = StringFormat(word[5], 1);
+                            Global.curInfo.inputVoltage_L1 = StringFormat(word[0], (int)eFormatID.Float1);
+                            Global.curInfo.inputVoltage_L2 = StringFormat(word[1], (int)eFormatID.Float1);
+                            Global.curInfo.inputVoltage_L3 = StringFormat(word[2], (int)eFormatID.Float1);
+                            Global.curInfo.inputLineVoltage_L1L2 = StringFormat(word[3], (int)eFormatID.Float1);
+                            Global.curInfo.inputLineVoltage_L2L3 = StringFormat(word[4], (int)eFormatID.Float1);
+                            Global.curInfo.inputLineVoltage_L3L1 = StringFormat(word[5], (int)eFormatID.Float1);
                         }
                         catch (Exception ex) {}
                         break;
                     case "MEAS_3PH_OV":
                         try
                         {
-                            Global.curInfo.outputVoltage_L1 = StringFormat(word[0], 1);
-                            Global.curInfo.outputVoltage_L2 = StringFormat(word[1], 1);
-                            Global.curInfo.outputVoltage_L3 = StringFormat(word[2], 1);
-                            Global.curInfo.outputLineVoltage_L1L2 = StringFormat(word[3], 1);
-                            Global.curInfo.outputLineVoltage_L2L3 = StringFormat(word[4], 1);
-                            Global.curInfo.outputLineVoltage_L3L1 = StringFormat(word[5], 1);
+                            Global.curInfo.outputVoltage_L1 = StringFormat(word[0], (int)eFormatID.Float1);
+                            Global.curInfo.outputVoltage_L2 = StringFormat(word[1], (int)eFormatID.Float1);
+                            Global.curInfo.outputVoltage_L3 = StringFormat(word[2], (int)eFormatID.Float1);
+                            Global.curInfo.outputLineVoltage_L1L2 = StringFormat(word[3], (int)eFormatID.Float1);
+                            Global.curInfo.outputLineVoltage_L2L3 = StringFormat(word[4], (int)eFormatID.Float1);
+                            Global.curInfo.outputLineVoltage_L3L1 = StringFormat(word[5], (int)eFormatID.Float1);
                         }
                         catch (Exception ex) {}
                         break;
                     case "MEAS_3PH_OC":
                         try
                         {
-                            Global.curInfo.outputCurrent_L1 = StringFormat(word[0], 1);;
-                            Global.curInfo.outputCurrent_L2 = StringFormat(word[1], 1);;
-                            Global.curInfo.outputCurrent_L3 = StringFormat(word[2], 1);;
+                            Global.curInfo.outputCurrent_L1 = StringFormat(word[0], (int)eFormatID.Float1);;
+                            Global.curInfo.outputCurrent_L2 = StringFormat(word[1], (int)eFormatID.Float1);;
+                            Global.curInfo.outputCurrent_L3 = StringFormat(word[2], (int)eFormatID.Float1);;
                         }
                         catch (Exception ex) {}
                         break;
                     case "MEAS_3PH_LD":
                         try
                         {
-                            Global.curInfo.outputLoad_Avg = StringFormat(word[3], 1);;
-                            Global.curInfo.outputLoad_L1 = StringFormat(word[0], 1);;
-                            Global.curInfo.outputLoad_L2 = StringFormat(word[1], 1);;
-                            Global.curInfo.outputLoad_L3 = StringFormat(word[2], 1);;
+                            Global.curInfo.outputLoad_Avg = StringFormat(word[3], (int)eFormatID.Float1);;
+                            Global.curInfo.outputLoad_L1 = StringFormat(word[0], (int)eFormatID.Float1);;
+                            Global.curInfo.outputLoad_L2 = StringFormat(word[1], (int)eFormatID.Float1);;
+                            Global.curInfo.outputLoad_L3 = StringFormat(word[2], (int)eFormatID.Float1);;
                         }
                         catch (Exception ex) {}
                         break;
                     case "MEAS_3PH_BV":
                         try
                         {
-                            Global.curInfo.inputBypassVoltage_L1 = StringFormat(word[0], 1);;
-                            Global.curInfo.inputBypassVoltage_L2 = StringFormat(word[1], 1);;
-                            Global.curInfo.inputBypassVoltage_L3 = StringFormat(word[2], 1);;
-                            Global.curInfo.inputBypassLineVoltage_L1L2 = StringFormat(word[3], 1);;
-                            Global.curInfo.inputBypassLineVoltage_L2L3 = StringFormat(word[4], 1);;
-                            Global.curInfo.inputBypassLineVoltage_L3L1 = StringFormat(word[5], 1);;
+                            Global.curInfo.inputBypassVoltage_L1 = StringFormat(word[0], (int)eFormatID.Float1);;
+                            Global.curInfo.inputBypassVoltage_L2 = StringFormat(word[1], (int)eFormatID.Float1);;
+                            Global.curInfo.inputBypassVoltage_L3 = StringFormat(word[2], (int)eFormatID.Float1);;
+                            Global.curInfo.inputBypassLineVoltage_L1L2 = StringFormat(word[3], (int)eFormatID.Float1);;
+                            Global.curInfo.inputBypassLineVoltage_L2L3 = StringFormat(word[4], (int)eFormatID.Float1);;
+                            Global.curInfo.inputBypassLineVoltage_L3L1 = StringFormat(word[5], (int)eFormatID.Float1);;
                         }
                         catch (Exception ex) {}
                         break;
                     case "MEAS_3PH_BF":
                         try
                         {
-                            Global.curInfo.inputBypassFrenq = StringFormat(word[0], 1); ;
+                            Global.curInfo.inputBypassFrenq = StringFormat(word[0], (int)eFormatID.Float1); ;
                         }
                         catch (Exception ex) { }
                         break;
@@ -772,7 +773,7 @@ namespace garmeLin
                         {
                             Invoke(new MethodInvoker(delegate()
                             {
-                                pictureBox2.Image = Properties.Resources.usb;
+                                pictureBoxConnection.Image = Properties.Resources.usb;
                             }));
                             break;
                         }
@@ -780,7 +781,7 @@ namespace garmeLin
                         {
                             Invoke(new MethodInvoker(delegate()
                             {
-                                pictureBox2.Image = Properties.Resources.rs;
+                                pictureBoxConnection.Image = Properties.Resources.rs;
                             }));
                             break;
                         }
@@ -846,7 +847,7 @@ namespace garmeLin
             catch (Exception ex)
             {
                 Log.debugInfo("App.parserMSG - " + ex.ToString());
-                Log.logError(string.Format("Ошибка обработки данных \"{0}\": {1}", msg, ex.Message.ToString()),false);
+                Log.logError(string.Format("Ошибка обработки данных \"{0}\": {1}", msg, ex.Message),false);
             }
         }
         #endregion

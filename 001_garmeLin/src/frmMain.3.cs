@@ -9,7 +9,7 @@ namespace garmeLin
   {
     void parseRawMode(string mode)
     {
-      string tmpMode = null;
+      string modeText = null;
       bool bFirst = (Global._ups_mode == '-');
       bool bChanged = (mode[0] != Global._ups_mode);
       if (bChanged)
@@ -37,61 +37,61 @@ namespace garmeLin
       switch (mode)
       {
         case "P":
-          tmpMode = "Включен";
+          modeText = "Включен";
           this.setLabelWorkMode("Режим: включен");
           break;
         case "S":
-          tmpMode = "Режим ожидания";
+          modeText = "Режим ожидания";
           this.setLabelWorkMode("Режим: ожидание");
           break;
         case "Y":
-          tmpMode = "Работа по встроенной обводной цепи";
+          modeText = "Работа по встроенной обводной цепи";
           this.setLabelWorkMode("Режим: работа по встроенной обводной цепи");
           break;
         case "L":
-          tmpMode = "Дежурный режим";
+          modeText = "Дежурный режим";
           this.setLabelWorkMode("Режим: дежурный");
           break;
         case "B":
-          tmpMode = "Автономный режим";
+          modeText = "Автономный режим";
           this.setLabelWorkMode("Режим: автономный");
           break;
         case "T":
-          tmpMode = "Тестирование батареи";
+          modeText = "Тестирование батареи";
           this.setLabelWorkMode("Режим: тестирование батареи");
           break;
         case "F":
-          tmpMode = "Авария";
+          modeText = "Авария";
           this.setLabelWorkMode("Режим: авария");
           break;
         case "E":
-          tmpMode = "Режим экономии энергии";
+          modeText = "Режим экономии энергии";
           this.setLabelWorkMode("Режим: экономии энергии");
           break;
         case "C":
-          tmpMode = "Режим преобразователя частоты";
+          modeText = "Режим преобразователя частоты";
           this.setLabelWorkMode("Режим: преобразователя частоты");
           break;
         case "D":
-          tmpMode = "Выключен";
+          modeText = "Выключен";
           this.setLabelWorkMode("Режим: выключен");
           break;
         default:
           this.setLabelWorkMode("Режим: неизвестен");
-          tmpMode = "Неизвестен";
+          modeText = "Неизвестен";
           setNoMode();
           break;
       }
-      if (tmpMode != null)
+      if (modeText != null)
       {
-        Global.curInfo.ups_status = tmpMode;
+        Global.curInfo.ups_status = modeText;
         if (bFirst)
         {
-          this.notifyTrayIcon.ShowBalloonTip(2000, "Текущий режим", tmpMode, ToolTipIcon.Warning);
+          this.notifyTrayIcon.ShowBalloonTip(2000, "Текущий режим", modeText, ToolTipIcon.Warning);
         }
         else if (bChanged)
         {
-          this.notifyTrayIcon.ShowBalloonTip(2000, "Смена режима", tmpMode, ToolTipIcon.Warning);
+          this.notifyTrayIcon.ShowBalloonTip(2000, "Смена режима", modeText, ToolTipIcon.Warning);
         }
       }
 
@@ -114,22 +114,22 @@ namespace garmeLin
       string[] values = words[1].Split(new char[] { ' ' });
       if (values.Length < 4)
         return;
-      int v = 0;
+      int voltageIndex = 0;
       switch (values[0])
       {
-        case "200.0": v = 0; break;
-        case "208.0": v = 1; break;
-        case "220.0": v = 2; break;
-        case "230.0": v = 3; break;
-        case "240.0": v = 4; break;
+        case "200.0": voltageIndex = 0; break;
+        case "208.0": voltageIndex = 1; break;
+        case "220.0": voltageIndex = 2; break;
+        case "230.0": voltageIndex = 3; break;
+        case "240.0": voltageIndex = 4; break;
       };
       Global.curParameters.nomOutputVoltage = StringFormat(values[0], (int)eFormatID.Integer);
 
-      int f = 0;
+      int frequencyIndex = 0;
       switch (values[3])
       {
-        case "50.0": case "50": f = 0; break;
-        case "60.0": case "60": f = 1; break;
+        case "50.0": case "50": frequencyIndex = 0; break;
+        case "60.0": case "60": frequencyIndex = 1; break;
       };
       Global.curParameters.nomOutputFrenq = StringFormat(values[3], (int)eFormatID.Float1);
 
@@ -151,24 +151,24 @@ namespace garmeLin
         case "3000RE":
           {
             Global.curParameters.nomOutputVoltage_min = "200";
-            Global.curParameters.minEcoVoltage_min = Global.eco_volt_3000rx[v, 0];
-            Global.curParameters.minEcoVoltage_default = Global.eco_volt_3000rx[v, 1];
-            Global.curParameters.minEcoVoltage_max = Global.eco_volt_3000rx[v, 2];
-            Global.curParameters.maxEcoVoltage_min = Global.eco_volt_3000rx[v, 3];
-            Global.curParameters.maxEcoVoltage_default = Global.eco_volt_3000rx[v, 4];
-            Global.curParameters.maxEcoVoltage_max = Global.eco_volt_3000rx[v, 5];
+            Global.curParameters.minEcoVoltage_min = Global.eco_volt_3000rx[voltageIndex, 0];
+            Global.curParameters.minEcoVoltage_default = Global.eco_volt_3000rx[voltageIndex, 1];
+            Global.curParameters.minEcoVoltage_max = Global.eco_volt_3000rx[voltageIndex, 2];
+            Global.curParameters.maxEcoVoltage_min = Global.eco_volt_3000rx[voltageIndex, 3];
+            Global.curParameters.maxEcoVoltage_default = Global.eco_volt_3000rx[voltageIndex, 4];
+            Global.curParameters.maxEcoVoltage_max = Global.eco_volt_3000rx[voltageIndex, 5];
             Global.curParameters.minInputVoltage_min = Global.bypass_volt_3000rx[0];
             Global.curParameters.minInputVoltage_default = Global.bypass_volt_3000rx[1];
             Global.curParameters.minInputVoltage_max = Global.bypass_volt_3000rx[2];
             Global.curParameters.maxInputVoltage_min = Global.bypass_volt_3000rx[3];
             Global.curParameters.maxInputVoltage_default = Global.bypass_volt_3000rx[4];
             Global.curParameters.maxInputVoltage_max = Global.bypass_volt_3000rx[5];
-            Global.curParameters.minInputFrenq_min = Global.bypass_freq_3000rx[f, 0];
-            Global.curParameters.minInputFrenq_default = Global.bypass_freq_3000rx[f, 1];
-            Global.curParameters.minInputFrenq_max = Global.bypass_freq_3000rx[f, 2];
-            Global.curParameters.maxInputFrenq_min = Global.bypass_freq_3000rx[f, 3];
-            Global.curParameters.maxInputFrenq_default = Global.bypass_freq_3000rx[f, 4];
-            Global.curParameters.maxInputFrenq_max = Global.bypass_freq_3000rx[f, 5];
+            Global.curParameters.minInputFrenq_min = Global.bypass_freq_3000rx[frequencyIndex, 0];
+            Global.curParameters.minInputFrenq_default = Global.bypass_freq_3000rx[frequencyIndex, 1];
+            Global.curParameters.minInputFrenq_max = Global.bypass_freq_3000rx[frequencyIndex, 2];
+            Global.curParameters.maxInputFrenq_min = Global.bypass_freq_3000rx[frequencyIndex, 3];
+            Global.curParameters.maxInputFrenq_default = Global.bypass_freq_3000rx[frequencyIndex, 4];
+            Global.curParameters.maxInputFrenq_max = Global.bypass_freq_3000rx[frequencyIndex, 5];
           }
           break;
         case "6000":
@@ -181,48 +181,48 @@ namespace garmeLin
         case "10000LG":
           {
             Global.curParameters.nomOutputVoltage_min = "200";
-            Global.curParameters.minEcoVoltage_min = Global.eco_volt_6000rx[v, 0];
-            Global.curParameters.minEcoVoltage_default = Global.eco_volt_6000rx[v, 1];
-            Global.curParameters.minEcoVoltage_max = Global.eco_volt_6000rx[v, 2];
-            Global.curParameters.maxEcoVoltage_min = Global.eco_volt_6000rx[v, 3];
-            Global.curParameters.maxEcoVoltage_default = Global.eco_volt_6000rx[v, 4];
-            Global.curParameters.maxEcoVoltage_max = Global.eco_volt_6000rx[v, 5];
+            Global.curParameters.minEcoVoltage_min = Global.eco_volt_6000rx[voltageIndex, 0];
+            Global.curParameters.minEcoVoltage_default = Global.eco_volt_6000rx[voltageIndex, 1];
+            Global.curParameters.minEcoVoltage_max = Global.eco_volt_6000rx[voltageIndex, 2];
+            Global.curParameters.maxEcoVoltage_min = Global.eco_volt_6000rx[voltageIndex, 3];
+            Global.curParameters.maxEcoVoltage_default = Global.eco_volt_6000rx[voltageIndex, 4];
+            Global.curParameters.maxEcoVoltage_max = Global.eco_volt_6000rx[voltageIndex, 5];
             Global.curParameters.minInputVoltage_min = Global.bypass_volt_6000rx[0];
             Global.curParameters.minInputVoltage_default = Global.bypass_volt_6000rx[1];
             Global.curParameters.minInputVoltage_max = Global.bypass_volt_6000rx[2];
             Global.curParameters.maxInputVoltage_min = Global.bypass_volt_6000rx[3];
             Global.curParameters.maxInputVoltage_default = Global.bypass_volt_6000rx[4];
             Global.curParameters.maxInputVoltage_max = Global.bypass_volt_6000rx[5];
-            Global.curParameters.minInputFrenq_min = Global.bypass_freq_6000rx[f, 0];
-            Global.curParameters.minInputFrenq_default = Global.bypass_freq_6000rx[f, 1];
-            Global.curParameters.minInputFrenq_max = Global.bypass_freq_6000rx[f, 2];
-            Global.curParameters.maxInputFrenq_min = Global.bypass_freq_6000rx[f, 3];
-            Global.curParameters.maxInputFrenq_default = Global.bypass_freq_6000rx[f, 4];
-            Global.curParameters.maxInputFrenq_max = Global.bypass_freq_6000rx[f, 5];
+            Global.curParameters.minInputFrenq_min = Global.bypass_freq_6000rx[frequencyIndex, 0];
+            Global.curParameters.minInputFrenq_default = Global.bypass_freq_6000rx[frequencyIndex, 1];
+            Global.curParameters.minInputFrenq_max = Global.bypass_freq_6000rx[frequencyIndex, 2];
+            Global.curParameters.maxInputFrenq_min = Global.bypass_freq_6000rx[frequencyIndex, 3];
+            Global.curParameters.maxInputFrenq_default = Global.bypass_freq_6000rx[frequencyIndex, 4];
+            Global.curParameters.maxInputFrenq_max = Global.bypass_freq_6000rx[frequencyIndex, 5];
           }
           break;
         case "6000RE":
         case "10000RE":
           {
             Global.curParameters.nomOutputVoltage_min = "208";
-            Global.curParameters.minEcoVoltage_min = Global.eco_volt_6000re[v, 0];
-            Global.curParameters.minEcoVoltage_default = Global.eco_volt_6000re[v, 1];
-            Global.curParameters.minEcoVoltage_max = Global.eco_volt_6000re[v, 2];
-            Global.curParameters.maxEcoVoltage_min = Global.eco_volt_6000re[v, 3];
-            Global.curParameters.maxEcoVoltage_default = Global.eco_volt_6000re[v, 4];
-            Global.curParameters.maxEcoVoltage_max = Global.eco_volt_6000re[v, 5];
+            Global.curParameters.minEcoVoltage_min = Global.eco_volt_6000re[voltageIndex, 0];
+            Global.curParameters.minEcoVoltage_default = Global.eco_volt_6000re[voltageIndex, 1];
+            Global.curParameters.minEcoVoltage_max = Global.eco_volt_6000re[voltageIndex, 2];
+            Global.curParameters.maxEcoVoltage_min = Global.eco_volt_6000re[voltageIndex, 3];
+            Global.curParameters.maxEcoVoltage_default = Global.eco_volt_6000re[voltageIndex, 4];
+            Global.curParameters.maxEcoVoltage_max = Global.eco_volt_6000re[voltageIndex, 5];
             Global.curParameters.minInputVoltage_min = Global.bypass_volt_6000rx[0];
             Global.curParameters.minInputVoltage_default = Global.bypass_volt_6000rx[1];
             Global.curParameters.minInputVoltage_max = Global.bypass_volt_6000rx[2];
             Global.curParameters.maxInputVoltage_min = Global.bypass_volt_6000rx[3];
             Global.curParameters.maxInputVoltage_default = Global.bypass_volt_6000rx[4];
             Global.curParameters.maxInputVoltage_max = Global.bypass_volt_6000rx[5];
-            Global.curParameters.minInputFrenq_min = Global.bypass_freq_6000rx[f, 0];
-            Global.curParameters.minInputFrenq_default = Global.bypass_freq_6000rx[f, 1];
-            Global.curParameters.minInputFrenq_max = Global.bypass_freq_6000rx[f, 2];
-            Global.curParameters.maxInputFrenq_min = Global.bypass_freq_6000rx[f, 3];
-            Global.curParameters.maxInputFrenq_default = Global.bypass_freq_6000rx[f, 4];
-            Global.curParameters.maxInputFrenq_max = Global.bypass_freq_6000rx[f, 5];
+            Global.curParameters.minInputFrenq_min = Global.bypass_freq_6000rx[frequencyIndex, 0];
+            Global.curParameters.minInputFrenq_default = Global.bypass_freq_6000rx[frequencyIndex, 1];
+            Global.curParameters.minInputFrenq_max = Global.bypass_freq_6000rx[frequencyIndex, 2];
+            Global.curParameters.maxInputFrenq_min = Global.bypass_freq_6000rx[frequencyIndex, 3];
+            Global.curParameters.maxInputFrenq_default = Global.bypass_freq_6000rx[frequencyIndex, 4];
+            Global.curParameters.maxInputFrenq_max = Global.bypass_freq_6000rx[frequencyIndex, 5];
           }
           break;
         case "10000 3/1":
@@ -259,24 +259,24 @@ namespace garmeLin
         case "30000LG 3/3":
           {
             Global.curParameters.nomOutputVoltage_min = "208";
-            Global.curParameters.minEcoVoltage_min = Global.eco_volt_3ph_tx[v, 0];
-            Global.curParameters.minEcoVoltage_default = Global.eco_volt_3ph_tx[v, 1];
-            Global.curParameters.minEcoVoltage_max = Global.eco_volt_3ph_tx[v, 2];
-            Global.curParameters.maxEcoVoltage_min = Global.eco_volt_3ph_tx[v, 3];
-            Global.curParameters.maxEcoVoltage_default = Global.eco_volt_3ph_tx[v, 4];
-            Global.curParameters.maxEcoVoltage_max = Global.eco_volt_3ph_tx[v, 5];
+            Global.curParameters.minEcoVoltage_min = Global.eco_volt_3ph_tx[voltageIndex, 0];
+            Global.curParameters.minEcoVoltage_default = Global.eco_volt_3ph_tx[voltageIndex, 1];
+            Global.curParameters.minEcoVoltage_max = Global.eco_volt_3ph_tx[voltageIndex, 2];
+            Global.curParameters.maxEcoVoltage_min = Global.eco_volt_3ph_tx[voltageIndex, 3];
+            Global.curParameters.maxEcoVoltage_default = Global.eco_volt_3ph_tx[voltageIndex, 4];
+            Global.curParameters.maxEcoVoltage_max = Global.eco_volt_3ph_tx[voltageIndex, 5];
             Global.curParameters.minInputVoltage_min = Global.bypass_volt_3ph_tx[0];
             Global.curParameters.minInputVoltage_default = Global.bypass_volt_3ph_tx[1];
             Global.curParameters.minInputVoltage_max = Global.bypass_volt_3ph_tx[2];
             Global.curParameters.maxInputVoltage_min = Global.bypass_volt_3ph_tx[3];
             Global.curParameters.maxInputVoltage_default = Global.bypass_volt_3ph_tx[4];
             Global.curParameters.maxInputVoltage_max = Global.bypass_volt_3ph_tx[5];
-            Global.curParameters.minInputFrenq_min = Global.bypass_freq_3ph_tx[f, 0];
-            Global.curParameters.minInputFrenq_default = Global.bypass_freq_3ph_tx[f, 1];
-            Global.curParameters.minInputFrenq_max = Global.bypass_freq_3ph_tx[f, 2];
-            Global.curParameters.maxInputFrenq_min = Global.bypass_freq_3ph_tx[f, 3];
-            Global.curParameters.maxInputFrenq_default = Global.bypass_freq_3ph_tx[f, 4];
-            Global.curParameters.maxInputFrenq_max = Global.bypass_freq_3ph_tx[f, 5];
+            Global.curParameters.minInputFrenq_min = Global.bypass_freq_3ph_tx[frequencyIndex, 0];
+            Global.curParameters.minInputFrenq_default = Global.bypass_freq_3ph_tx[frequencyIndex, 1];
+            Global.curParameters.minInputFrenq_max = Global.bypass_freq_3ph_tx[frequencyIndex, 2];
+            Global.curParameters.maxInputFrenq_min = Global.bypass_freq_3ph_tx[frequencyIndex, 3];
+            Global.curParameters.maxInputFrenq_default = Global.bypass_freq_3ph_tx[frequencyIndex, 4];
+            Global.curParameters.maxInputFrenq_max = Global.bypass_freq_3ph_tx[frequencyIndex, 5];
           }
           break;
       };
@@ -340,28 +340,28 @@ namespace garmeLin
 
       if (models.Length < 1 || models[0].Length == 0)
         return;
-      string m = "";
+      string model = "";
       if (models[0][0] == 'O')
       {
         switch (models[0])
         {
           case "OLHV1K0":
-            m = "1000RE";
+            model = "1000RE";
             Global._power = 1000;
             Global._modelType = "RE";
             break;
           case "OLHV1K5":
-            m = "1500RE";
+            model = "1500RE";
             Global._power = 1500;
             Global._modelType = "RE";
             break;
           case "OLHV2K0":
-            m = "2000RE";
+            model = "2000RE";
             Global._power = 2000;
             Global._modelType = "RE";
             break;
           case "OLHV3K0":
-            m = "3000RE";
+            model = "3000RE";
             Global._power = 3000;
             Global._modelType = "RE";
             break;
@@ -374,21 +374,21 @@ namespace garmeLin
         {
           case "G2-6KL":
           case "G2-6K":
-            m = "6000RE";
+            model = "6000RE";
             Global._power = 6000;
             Global._modelType = "RE";
             break;
           case "G2-10KL":
           case "G2-10K":
-            m = "10000RE";
+            model = "10000RE";
             Global._power = 10000;
             Global._modelType = "RE";
             break;
         };
       }
-      if (m != "")
+      if (model != "")
       {
-        Global._model = m;
+        Global._model = model;
         Global.input_phase = 1;
         Global.output_phase = 1;
         if (models.Length >= 4)
@@ -415,77 +415,77 @@ namespace garmeLin
       {
         case "1000":
           {
-            setImage3(Resources._1000rbx);
+            setModelImage(Resources._1000rbx);
             Global._modelType = "RBX";
           }
           break;
         case "1000L":
           {
-            setImage3(Resources._1000rx);
+            setModelImage(Resources._1000rx);
             Global._modelType = "RX";
           }
           break;
         case "1000LG":
         case "1000G":
           {
-            setImage3(Resources._1000tg);
+            setModelImage(Resources._1000tg);
             Global._modelType = "TG";
           }
           break;
 
         case "1000RE":
           {
-            setImage3(Resources._1000re);
+            setModelImage(Resources._1000re);
           }
           break;
         case "1500":
           {
-            setImage3(Resources._1500rbx);
+            setModelImage(Resources._1500rbx);
             Global._modelType = "RBX";
           }
           break;
         case "1500L":
           {
-            setImage3(Resources._1500rx);
+            setModelImage(Resources._1500rx);
             Global._modelType = "RX";
           }
           break;
         case "1500RE":
           {
-            setImage3(Resources._1500re);
+            setModelImage(Resources._1500re);
           }
           break;
         case "2000":
           {
-            setImage3(Resources._2000rbx);
+            setModelImage(Resources._2000rbx);
             Global._modelType = "RBX";
           }
           break;
         case "2000L":
           {
-            setImage3(Resources._2000rx);
+            setModelImage(Resources._2000rx);
             Global._modelType = "RX";
           }
           break;
         case "2000RE":
           {
-            setImage3(Resources._2000re);
+            setModelImage(Resources._2000re);
           }
           break;
         case "3000RE":
           {
-            setImage3(Resources._3000re);
+            setModelImage(Resources._3000re);
           }
           break;
         case "3000":
           {
-            setImage3(Resources._3000rbx);
+            setModelImage(Resources._3000rbx);
             Global._modelType = "RBX";
           }
           break;
         case "3000L":
           {
-            setImage3(Resources._3000rx);
+            setModelImage(Resources._3000rx);
             Global._modelType = "RX";
           }
           break;
@@ -494,13 +494,13 @@ namespace garmeLin
         case "6000G":
         case "6000LG":
           {
-            setImage3(Resources._6000rx);
+            setModelImage(Resources._6000rx);
             Global._modelType = "RX";
           }
           break;
         case "6000RE":
           {
-            setImage3(Resources._6000re);
+            setModelImage(Resources._6000re);
           }
           break;
         case "10000":
@@ -508,13 +508,13 @@ namespace garmeLin
         case "10000G":
         case "10000LG":
           {
-            setImage3(Resources._10000rx);
+            setModelImage(Resources._10000rx);
             Global._modelType = "RX";
           }
           break;
         case "10000RE":
           {
-            setImage3(Resources._10000re);
+            setModelImage(Resources._10000re);
           }
           break;
         case "10000 3/1":
@@ -522,7 +522,7 @@ namespace garmeLin
         case "10000L 3/1":
         case "10000LG 3/1":
           {
-            setImage3(Resources.ats1000031t);
+            setModelImage(Resources.ats1000031t);
             Global._modelType = "T";
           }
           break;
@@ -531,7 +531,7 @@ namespace garmeLin
         case "15000L 3/1":
         case "15000LG 3/1":
           {
-            setImage3(Resources.ats1500031t);
+            setModelImage(Resources.ats1500031t);
             Global._modelType = "T";
           }
           break;
@@ -540,7 +540,7 @@ namespace garmeLin
         case "20000L 3/1":
         case "20000LG 3/1":
           {
-            setImage3(Resources.ats2000031t);
+            setModelImage(Resources.ats2000031t);
             Global._modelType = "T";
           }
           break;
@@ -549,7 +549,7 @@ namespace garmeLin
         case "30000L 3/1":
         case "30000LG 3/1":
           {
-            setImage3(Resources.ats3000031t);
+            setModelImage(Resources.ats3000031t);
             Global._modelType = "T";
           }
           break;
@@ -558,7 +558,7 @@ namespace garmeLin
         case "10000L 3/3":
         case "10000LG 3/3":
           {
-            setImage3(Resources.ats1000033t);
+            setModelImage(Resources.ats1000033t);
             Global._modelType = "T";
           }
           break;
@@ -567,7 +567,7 @@ namespace garmeLin
         case "15000L 3/3":
         case "15000LG 3/3":
           {
-            setImage3(Resources.ats1500033t);
+            setModelImage(Resources.ats1500033t);
             Global._modelType = "T";
           }
           break;
@@ -576,7 +576,7 @@ namespace garmeLin
         case "20000L 3/3":
         case "20000LG 3/3":
           {
-            setImage3(Resources.ats2000033t);
+            setModelImage(Resources.ats2000033t);
             Global._modelType = "T";
           }
           break;
@@ -585,22 +585,22 @@ namespace garmeLin
         case "30000L 3/3":
         case "30000LG 3/3":
           {
-            setImage3(Resources.ats3000033t);
+            setModelImage(Resources.ats3000033t);
             Global._modelType = "T";
           }
           break;
         default:
-          setImage3(null);
+          setModelImage(null);
           break;
       };
 
     }
 
-    void setImage3(System.Drawing.Image img)
+    void setModelImage(System.Drawing.Image img)
     {
       this.Invoke((MethodInvoker)delegate ()
       {
-        pictureBox3.Image = img;
+        pictureBoxModel.Image = img;
       }
       );
     }
@@ -671,7 +671,7 @@ namespace garmeLin
       catch (Exception er)
       {
         Log.debugInfo("App.updateData - " + er.ToString());
-        Log.logError("Ошибка обновления данных: " + er.Message.ToString());
+        Log.logError("Ошибка обновления данных: " + er.Message);
       }
     }
   }

@@ -107,17 +107,17 @@ public partial class frmMain : Form
                 // to four parts, so "ALARM:Overload:L1" gives "Overload:L1".
                 string[] arrMessage = item.msg.Split(':');
 
-                string m_text;
+                string text;
                 switch (arrMessage.Length)
                 {
                     // Split always returns at least one element, and an entry with no colon has no
                     // text, so it is skipped.
                     case 0: continue;
                     case 1: continue;
-                    case 2: m_text = arrMessage[1]; break;
-                    case 3: m_text = arrMessage[1] + ":" + arrMessage[2]; break;
-                    case 4: m_text = arrMessage[1] + ":" + arrMessage[2] + ":" + arrMessage[3]; break;
-                    default: m_text = arrMessage[1]; break;
+                    case 2: text = arrMessage[1]; break;
+                    case 3: text = arrMessage[1] + ":" + arrMessage[2]; break;
+                    case 4: text = arrMessage[1] + ":" + arrMessage[2] + ":" + arrMessage[3]; break;
+                    default: text = arrMessage[1]; break;
                 }
 
 			        // The type is matched without regard to case. iImg picks the severity icon: 0
@@ -125,23 +125,23 @@ public partial class frmMain : Form
 			        switch (arrMessage[0].ToUpper()) {
 			        	case "MSG":
 					    case "MODE":
-						    strMessage = m_text;
+						    strMessage = text;
 						    iImg = 0;
 						    break;
 		        		case "WARNING":
-						    strMessage = m_text;
+						    strMessage = text;
 						    iImg = 1;
 						    break;
 		        		case "ALARM":
-						    strMessage = m_text;
+						    strMessage = text;
 						    iImg = 2;
 						    break;
 		        		case "WARNING OFF" :
-						    strMessage = "Отмена:" + m_text;
+						    strMessage = "Отмена:" + text;
 						    iImg = 0;
 						    break;
 		        		case "ALARM OFF":
-					        strMessage = "Отмена аварии:" + m_text;
+					        strMessage = "Отмена аварии:" + text;
 						    iImg = 0;
 						    break;
 		        		// Unknown types are dropped and do not use up a row number.
@@ -171,7 +171,7 @@ public partial class frmMain : Form
 		        // The full exception goes to the debug log, and only its message goes to the error
 		        // log.
 		        Log.debugInfo("App.updateMessages - " + ex.ToString());
-                Log.logError("Ошибка чтения журнала событий: " + ex.Message.ToString());
+                Log.logError("Ошибка чтения журнала событий: " + ex.Message);
 	        try {
 	            if (isUpdating) this.Invoke(new MethodInvoker(delegate () { listViewMessages.EndUpdate(); }));
 	        } catch { }
@@ -183,7 +183,7 @@ public partial class frmMain : Form
 
 	}
 
-	private void pictureBox2_Click(object sender, System.EventArgs e)
+	private void pictureBoxConnection_Click(object sender, System.EventArgs e)
 	{
 
 	}

@@ -218,9 +218,9 @@ namespace garmeLin
             this.pictureBoxExportLog = newButton(this.groupBoxLog, Resources.eksport1, 136, 340, 120, 30, "Экспорт в CSV", this.pictureBoxExportLog_Click, this.pictureBoxExportLog_MouseDown, this.pictureBoxExportLog_MouseUp, this.pictureBoxExportLog_MouseEnter, this.pictureBoxExportLog_MouseLeave);
 
             // Панель состояния ИБП справа
-            this.pictureBox3 = newPicture(this, 548, 48, 164, 120);                     // модель ИБП
-            this.pictureBox2 = newPicture(this, 548, 176, 32, 32);                      // связь USB / RS
-            this.pictureBox2.Click += new System.EventHandler(this.pictureBox2_Click);
+            this.pictureBoxModel = newPicture(this, 548, 48, 164, 120);                 // модель ИБП
+            this.pictureBoxConnection = newPicture(this, 548, 176, 32, 32);             // связь USB / RS
+            this.pictureBoxConnection.Click += new System.EventHandler(this.pictureBoxConnection_Click);
             this.pictureBox1 = newPicture(this, 588, 176, 124, 32);
             this.labelChargeBattery = newLabel(this, "Заряд батареи:", 548, 216);
             this.labelChargeBattery.Visible = false;

@@ -109,8 +109,8 @@ namespace garmeLin
         private Label label5;
         private Label label4;
         private Label labelWorkMode;
-        private PictureBox pictureBox2;
-        private PictureBox pictureBox3;
+        private PictureBox pictureBoxConnection;
+        private PictureBox pictureBoxModel;
         private GroupBox groupBoxMonitor3Ph;
         private GroupBox groupBox3;
         private Label label11;
@@ -238,7 +238,7 @@ namespace garmeLin
             catch (Exception e)
             {
                 Log.debugInfo("App.Main - " + e.ToString());
-                Log.logError("Ошибка старта программы: " + e.Message.ToString(), false);
+                Log.logError("Ошибка старта программы: " + e.Message, false);
                 Application.Exit();
             }
         }
@@ -354,7 +354,6 @@ namespace garmeLin
         {
             string fname = "garmeLin.digifaw.ttf";
 
-            string[] names = Assembly.GetExecutingAssembly().GetManifestResourceNames();
             Stream stFont = Assembly.GetExecutingAssembly().GetManifestResourceStream(fname);
 
             pFont = Marshal.AllocCoTaskMem((int)stFont.Length);
@@ -668,7 +667,7 @@ namespace garmeLin
             catch (Exception ex)
             {
                 Log.debugInfo("App.Manual - " + ex.ToString());
-                Log.logError("Ошибка открытия файла справки: " + ex.Message.ToString());
+                Log.logError("Ошибка открытия файла справки: " + ex.Message);
             }
         }
 

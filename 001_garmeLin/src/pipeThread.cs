@@ -93,22 +93,22 @@ namespace garmeLin
                     bool _useWaitForPipeDrain = true;
                     while (_serverState == 1)
                     {
-                        int ageCount;
+                        int cnt;
                         lock (_messagesToSend)
                         {
-                            ageCount = _messagesToSend.Count;
+                            cnt = _messagesToSend.Count;
                         }
 
-                        while (ageCount > 0)
+                        while (cnt > 0)
                         {
-                            string ageMsg = null;
+                            string outMsg = null;
                             lock (_messagesToSend)
                             {
                                 if (_messagesToSend.Count > 0)
-                                    ageMsg = _messagesToSend.Dequeue();
+                                    outMsg = _messagesToSend.Dequeue();
                             }
 
-                            byte[] byteMessage = Encoding.UTF8.GetBytes(ageMsg);
+                            byte[] byteMessage = Encoding.UTF8.GetBytes(outMsg);
                             _serverStream.Write(byteMessage, 0, byteMessage.Length);
                             if (_useWaitForPipeDrain)
                             {
@@ -133,7 +133,7 @@ namespace garmeLin
 
                             lock (_messagesToSend)
                             {
-                                ageCount = _messagesToSend.Count;
+                                cnt = _messagesToSend.Count;
                             }
                         }
 
@@ -265,10 +265,10 @@ namespace garmeLin
                     int _noDataCounter = 0;
                     while (_clientState == 1 && _noDataCounter < 3)
                     {
-                        int c = _clientStream.Read(_clientBuffer, 0, 16384);
-                        if (c > 0)
+                        int bytesRead = _clientStream.Read(_clientBuffer, 0, _clientBuffer.Length);
+                        if (bytesRead > 0)
                         {
-                            string msg = Encoding.UTF8.GetString(_clientBuffer, 0, c);
+                            string msg = Encoding.UTF8.GetString(_clientBuffer, 0, bytesRead);
                             lock (_receivedMessages)
                             {
                                 _receivedMessages.Enqueue(msg);

@@ -29,7 +29,7 @@ namespace garmeLin
             }
             catch (Exception ex)
             {
-                Log.logError("sqliteHelper.Connect - " + ex.Message.ToString());
+                Log.logError("sqliteHelper.Connect - " + ex.Message);
                 Log.debugInfo("sqliteHelper.Connect - " + ex.ToString());
                 Environment.Exit(0);
                 return false;
@@ -64,7 +64,7 @@ namespace garmeLin
             catch (Exception ex)
             {
                 Log.debugInfo("sqliteHelper.getMessages - " + ex.ToString());
-                Log.logError("Ошибка чтения данных: " + ex.Message.ToString());
+                Log.logError("Ошибка чтения данных: " + ex.Message);
             }
             return items;
         }
@@ -94,7 +94,7 @@ namespace garmeLin
             catch (Exception ex)
             {
                 Log.debugInfo("sqliteHelper.getMinDate - " + ex.ToString());
-                Log.logError("Ошибка чтения данных: " + ex.Message.ToString());
+                Log.logError("Ошибка чтения данных: " + ex.Message);
             }
             return result;
         }
@@ -123,7 +123,7 @@ namespace garmeLin
             catch (Exception ex)
             {
                 Log.debugInfo("sqliteHelper.getCountMessages - " + ex.ToString());
-                Log.logError("Ошибка чтения данных: " + ex.Message.ToString());
+                Log.logError("Ошибка чтения данных: " + ex.Message);
             }
             return result;
         }
@@ -154,7 +154,7 @@ namespace garmeLin
             catch (Exception ex)
             {
                 Log.debugInfo("sqliteHelper.getCountMessagesByName - " + ex.ToString());
-                Log.logError("Ошибка чтения данных: " + ex.Message.ToString());
+                Log.logError("Ошибка чтения данных: " + ex.Message);
             }
             return result;
         }
@@ -185,7 +185,7 @@ namespace garmeLin
             catch (Exception ex)
             {
                 Log.debugInfo("sqliteHelper.getCountMessagesByName - " + ex.ToString());
-                Log.logError("Ошибка чтения данных: " + ex.Message.ToString());
+                Log.logError("Ошибка чтения данных: " + ex.Message);
             }
             return result;
         }
@@ -198,13 +198,12 @@ namespace garmeLin
         public static int getCountMessagesByNameForMonth(string msg)
         {
             int result = 0;
-            DateTime dt = DateTime.Now;
-            long unixDate = dt.ToFileTime()-25920000000000;
+            long monthAgo = DateTime.Now.ToFileTime()-25920000000000;
             try
             {
                 using (SQLiteCommand cmd = cnn.CreateCommand())
                 {
-                    cmd.CommandText = "SELECT COUNT(pub_date) FROM messages WHERE msg=@msg AND pub_date>" + unixDate.ToString() + " AND isview=0;";
+                    cmd.CommandText = "SELECT COUNT(pub_date) FROM messages WHERE msg=@msg AND pub_date>" + monthAgo.ToString() + " AND isview=0;";
                     cmd.Parameters.AddWithValue("@msg", msg ?? "");
                     cmd.Prepare();
                     using (SQLiteDataReader r = cmd.ExecuteReader())
@@ -219,7 +218,7 @@ namespace garmeLin
             catch (Exception ex)
             {
                 Log.debugInfo("sqliteHelper.getCountMessagesByName - " + ex.ToString());
-                Log.logError("Ошибка чтения данных: " + ex.Message.ToString());
+                Log.logError("Ошибка чтения данных: " + ex.Message);
             }
             return result;
         }
@@ -241,15 +240,14 @@ namespace garmeLin
                     msgPar.ResetDbType();
                     pub_datePar.ResetDbType();
                     msgPar.Value = _msg;
-                    DateTime dt = DateTime.Now;
-                    pub_datePar.Value = dt.ToFileTime();
+                    pub_datePar.Value = DateTime.Now.ToFileTime();
                     cmd.ExecuteNonQuery();
                 }
             }
             catch (Exception ex)
             {
                 Log.debugInfo("sqliteHelper.addMessage - " + ex.ToString());
-                Log.logError("Ошибка добавления данных: " + ex.Message.ToString());
+                Log.logError("Ошибка добавления данных: " + ex.Message);
             }
         }
 
@@ -270,7 +268,7 @@ namespace garmeLin
             catch (Exception ex)
             {
                 Log.debugInfo("sqliteHelper.updateIsviewMessagesByName - " + ex.ToString());
-                Log.logError("Ошибка чтения данных: " + ex.Message.ToString());
+                Log.logError("Ошибка чтения данных: " + ex.Message);
             }
         }
 
@@ -292,7 +290,7 @@ namespace garmeLin
             catch (Exception ex)
             {
                 Log.debugInfo("sqliteHelper.claenCount - " + ex.ToString());
-                Log.logError("Ошибка чтения данных: " + ex.Message.ToString());
+                Log.logError("Ошибка чтения данных: " + ex.Message);
             }
         }
 
@@ -313,7 +311,7 @@ namespace garmeLin
             catch (Exception ex)
             {
                 Log.debugInfo("sqliteHelper.cleanTable - " + ex.ToString());
-                Log.logError("Ошибка добавления данных: " + ex.Message.ToString());
+                Log.logError("Ошибка добавления данных: " + ex.Message);
             }
         }
 
@@ -386,7 +384,7 @@ namespace garmeLin
             catch (Exception ex)
             {
                 Log.debugInfo("sqliteHelper._LoadConfig - " + ex.ToString());
-                Log.logError("Ошибка чтения конфигурации: " + ex.Message.ToString());
+                Log.logError("Ошибка чтения конфигурации: " + ex.Message);
             }
             isConfigLoaded = true;
         }
@@ -410,7 +408,7 @@ namespace garmeLin
             catch (Exception ex)
             {
                 Log.debugInfo("sqliteHelper.setConfig - " + ex.ToString());
-                Log.logError("Ошибка изменения конфигурации: " + ex.Message.ToString());
+                Log.logError("Ошибка изменения конфигурации: " + ex.Message);
             }
         }
 
@@ -488,7 +486,7 @@ namespace garmeLin
             catch (Exception ex)
             {
                 Log.debugInfo("sqliteHelper.saveConfig - " + ex.ToString());
-                Log.logError("Ошибка сохранения конфигурации: " + ex.Message.ToString());
+                Log.logError("Ошибка сохранения конфигурации: " + ex.Message);
             }
         }
 
@@ -528,7 +526,7 @@ namespace garmeLin
             catch (Exception ex)
             {
                 Log.debugInfo("sqliteHelper.createTestSheduleTable - " + ex.ToString());
-                Log.logError("Ошибка создания таблицы расписания тестирования: " + ex.Message.ToString());
+                Log.logError("Ошибка создания таблицы расписания тестирования: " + ex.Message);
             }
         }
 
@@ -568,7 +566,7 @@ namespace garmeLin
             catch (Exception ex)
             {
                 Log.debugInfo("sqliteHelper.readTestSheduleTable - " + ex.ToString());
-                Log.logError("Ошибка чтения таблицы расписания тестирования: " + ex.Message.ToString());
+                Log.logError("Ошибка чтения таблицы расписания тестирования: " + ex.Message);
                 return items;
             }
         }
@@ -584,7 +582,7 @@ namespace garmeLin
             {
                 using (SQLiteCommand cmd = cnn.CreateCommand())
                 {
-                    cmd.CommandText = String.Format("INSERT INTO testshedule(period,method,usertime,periodtime,periodarg1) VALUES({0},{1},{2},{3},{4});", (int)item.period, (int)item.method, (int)item.usertime, item.period_time, item.period_arg);
+                    cmd.CommandText = String.Format("INSERT INTO testshedule(period,method,usertime,periodtime,periodarg1) VALUES({0},{1},{2},{3},{4});", (int)item.period, (int)item.method, item.usertime, item.period_time, item.period_arg);
                     cmd.ExecuteNonQuery();
                 }
 
@@ -601,7 +599,7 @@ namespace garmeLin
             catch (Exception ex)
             {
                 Log.debugInfo("sqliteHelper.addToTestSheduleTable - " + ex.ToString());
-                Log.logError("Ошибка добавления в таблицу расписания тестирования: " + ex.Message.ToString());
+                Log.logError("Ошибка добавления в таблицу расписания тестирования: " + ex.Message);
             }
         }
 
@@ -627,7 +625,7 @@ namespace garmeLin
             catch (Exception ex)
             {
                 Log.debugInfo("sqliteHelper.removeFromTestSheduleTable - " + ex.ToString());
-                Log.logError("Ошибка удаления из таблицы расписания тестирования: " + ex.Message.ToString());
+                Log.logError("Ошибка удаления из таблицы расписания тестирования: " + ex.Message);
             }
 
         }
@@ -649,7 +647,7 @@ namespace garmeLin
             {
                 Log.debugInfo("SqliteHelper.removeAllFromSheduleTable - " + ex.ToString());
 
-                Log.logError("Deleting error from Time Testing Table: " + ex.Message.ToString());
+                Log.logError("Deleting error from Time Testing Table: " + ex.Message);
 
             }
 
