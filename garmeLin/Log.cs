@@ -13,18 +13,18 @@ namespace garmeLin
     {
 	 public static void logError(string msg)
         {
-	    StreamWriter m_file = null;
+	    StreamWriter file = null;
             try
             {
-                m_file = new StreamWriter("error.log", true);
-                m_file.WriteLine((((DateTime.Now.TimeOfDay.ToString()) + (" - " + msg))));
+                file = new StreamWriter("error.log", true);
+                file.WriteLine(DateTime.Now.TimeOfDay.ToString() + " - " + msg);
             }
             catch
             {
             }
             finally
             {
-                if (m_file != null) m_file.Close();
+                if (file != null) file.Close();
             }
         }
 
@@ -42,19 +42,19 @@ namespace garmeLin
 
         public static void debugInfo(string msg)
         {
-	    StreamWriter m_file = null;
+	    StreamWriter file = null;
             // This is an absolute path, unlike the relative error log.
             try
             {
-                m_file = new StreamWriter(@"C:\trace.log", true);
-                m_file.WriteLine((((DateTime.Now.TimeOfDay.ToString()) + (" - " + msg))));
+                file = new StreamWriter(@"C:\trace.log", true);
+                file.WriteLine(DateTime.Now.TimeOfDay.ToString() + " - " + msg);
             }
             catch
             {
             }
             finally
             {
-                if (m_file != null) m_file.Close();
+                if (file != null) file.Close();
             }
         }
     }

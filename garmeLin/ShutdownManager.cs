@@ -2,7 +2,6 @@ using System;
 using System.Threading;
 using System.Diagnostics;
 using System.Windows.Forms;
-using garmeLin;
 
 namespace garmeLin
 {
@@ -240,7 +239,7 @@ namespace garmeLin
                     sleeping_time = 0;
                 }
                 else
-                    Thread.Sleep(sleeping_time * (1000));
+                    Thread.Sleep(sleeping_time * 1000);
 
                 if (_state == state.none) return;
                 

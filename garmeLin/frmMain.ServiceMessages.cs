@@ -729,31 +729,31 @@ namespace garmeLin
                     case "MEAS_3PH_OC":
                         try
                         {
-                            Global.curInfo.outputCurrent_L1 = StringFormat(word[0], (int)eFormatID.Float1);;
-                            Global.curInfo.outputCurrent_L2 = StringFormat(word[1], (int)eFormatID.Float1);;
-                            Global.curInfo.outputCurrent_L3 = StringFormat(word[2], (int)eFormatID.Float1);;
+                            Global.curInfo.outputCurrent_L1 = StringFormat(word[0], (int)eFormatID.Float1);
+                            Global.curInfo.outputCurrent_L2 = StringFormat(word[1], (int)eFormatID.Float1);
+                            Global.curInfo.outputCurrent_L3 = StringFormat(word[2], (int)eFormatID.Float1);
                         }
                         catch (Exception ex) {}
                         break;
                     case "MEAS_3PH_LD":
                         try
                         {
-                            Global.curInfo.outputLoad_Avg = StringFormat(word[3], (int)eFormatID.Float1);;
-                            Global.curInfo.outputLoad_L1 = StringFormat(word[0], (int)eFormatID.Float1);;
-                            Global.curInfo.outputLoad_L2 = StringFormat(word[1], (int)eFormatID.Float1);;
-                            Global.curInfo.outputLoad_L3 = StringFormat(word[2], (int)eFormatID.Float1);;
+                            Global.curInfo.outputLoad_Avg = StringFormat(word[3], (int)eFormatID.Float1);
+                            Global.curInfo.outputLoad_L1 = StringFormat(word[0], (int)eFormatID.Float1);
+                            Global.curInfo.outputLoad_L2 = StringFormat(word[1], (int)eFormatID.Float1);
+                            Global.curInfo.outputLoad_L3 = StringFormat(word[2], (int)eFormatID.Float1);
                         }
                         catch (Exception ex) {}
                         break;
                     case "MEAS_3PH_BV":
                         try
                         {
-                            Global.curInfo.inputBypassVoltage_L1 = StringFormat(word[0], (int)eFormatID.Float1);;
-                            Global.curInfo.inputBypassVoltage_L2 = StringFormat(word[1], (int)eFormatID.Float1);;
-                            Global.curInfo.inputBypassVoltage_L3 = StringFormat(word[2], (int)eFormatID.Float1);;
-                            Global.curInfo.inputBypassLineVoltage_L1L2 = StringFormat(word[3], (int)eFormatID.Float1);;
-                            Global.curInfo.inputBypassLineVoltage_L2L3 = StringFormat(word[4], (int)eFormatID.Float1);;
-                            Global.curInfo.inputBypassLineVoltage_L3L1 = StringFormat(word[5], (int)eFormatID.Float1);;
+                            Global.curInfo.inputBypassVoltage_L1 = StringFormat(word[0], (int)eFormatID.Float1);
+                            Global.curInfo.inputBypassVoltage_L2 = StringFormat(word[1], (int)eFormatID.Float1);
+                            Global.curInfo.inputBypassVoltage_L3 = StringFormat(word[2], (int)eFormatID.Float1);
+                            Global.curInfo.inputBypassLineVoltage_L1L2 = StringFormat(word[3], (int)eFormatID.Float1);
+                            Global.curInfo.inputBypassLineVoltage_L2L3 = StringFormat(word[4], (int)eFormatID.Float1);
+                            Global.curInfo.inputBypassLineVoltage_L3L1 = StringFormat(word[5], (int)eFormatID.Float1);
                         }
                         catch (Exception ex) {}
                         break;
